@@ -1,0 +1,9 @@
+namespace IxroRia
+{
+    public class WebHelper
+    {
+        public WebHelper()
+        {
+        }
+    }
+}

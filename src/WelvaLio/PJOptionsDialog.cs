@@ -1,0 +1,432 @@
+using IxroRia;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Web.Services;
+using System.Windows.Forms;
+using System.Xml;
+using WelvaLio.com.welvalio;
+
+namespace WelvaLio
+{
+    public class PJOptionsDialog : PJBaseDialog
+    {
+        public TileSetEnum tEnum;
+        public PJGameDefaults GameDefaults;
+        public bool tilesChanged;
+        private JCScores ScoreBoard;
+        private TileSetEnum[] mTsEnum;
+        protected PJRenderEngine RenderEngine;
+        protected ws PJws;
+        private GameStatusFlags inGame;
+        private IContainer components;
+        private Panel groupBox1;
+        private Panel groupBox2;
+        private CheckBox checkHelp;
+        private CheckBox checkLevelJump;
+        private CheckBox checkAutoscale;
+        private CheckBox checkSound;
+        private CheckBox checkHisc;
+        private CheckBox checkScore;
+        private CheckBox checkMyPicBack;
+        private CheckBox checkMyPicTiles;
+        private ComboBox comboSkill;
+        private Button setDefaults;
+        private Label label1;
+        private ComboBox comboTileSet;
+        private TextBox startat;
+        private Button SetGraphics;
+
+        public PJOptionsDialog()
+        {
+            this.InitializeComponent();
+        }
+
+        private void OnGotFocus(object sender, EventArgs e)
+        {
+            this.inputPanel1.Enabled = true;
+        }
+
+        private void OnLostFocus(object sender, EventArgs e)
+        {
+            this.inputPanel1.Enabled = false;
+        }
+
+        private void PlatformOnLoad()
+        {
+            if (this.RenderEngine.HasOptions)
+            {
+                this.SetGraphics.Location = new Point(8, 0x10c);
+                this.SetGraphics.Size = new Size(130, 0x18);
+                this.SetGraphics.Text = "Graphic Options...";
+                this.SetGraphics.Click += new EventHandler(this.SetGraphics_Click);
+            }
+        }
+
+        private void PJOptions_Resize(object sender, EventArgs e)
+        {
+            if (base.Width > base.Height)
+            {
+                this.setDefaults.Location = new Point(0xf2 * base.DPIFactor, 40 * base.DPIFactor);
+                this.checkHelp.Location = new Point(0xd1 * base.DPIFactor, 3 * base.DPIFactor);
+                this.checkSound.Location = new Point(0xd1 * base.DPIFactor, 0x1d * base.DPIFactor);
+            }
+            else
+            {
+                this.setDefaults.Location = new Point(0x24 * base.DPIFactor, 0xfc * base.DPIFactor);
+                this.checkHelp.Location = new Point(8 * base.DPIFactor, 0x84 * base.DPIFactor);
+                this.checkSound.Location = new Point(0x86 * base.DPIFactor, 0x84 * base.DPIFactor);
+            }
+        }
+
+        public PJOptionsDialog(PJGameDefaults tGame, GameStatusFlags tInGame, PJRenderEngine pRE, JCScores tScores)
+        {
+            this.GameDefaults = tGame;
+            this.inGame = tInGame;
+            this.ScoreBoard = tScores;
+            this.RenderEngine = pRE;
+            this.InitializeComponent();
+            this.PJws = new ws();
+        }
+
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+        }
+
+        public void UpdateTileSetCombo(object sender, EventArgs e)
+        {
+            int index = 0;
+            int num2 = -1;
+            for (int i = 0; i < this.mTsEnum.Length; i++)
+            {
+                bool flag1 = false;
+                bool flag2 = false;
+                foreach (TileSetEnum enum2 in this.comboTileSet.Items)
+                {
+                    if (enum2.ID == this.mTsEnum[i].ID)
+                    {
+                        if (JCh.IsLaterThan(this.mTsEnum[i].LastUpdate, enum2.LastUpdate))
+                        {
+                            flag2 = true;
+                        }
+                        else
+                        {
+                            flag1 = true;
+                        }
+                        break;
+                    }
+                }
+                if (!flag1 || flag2)
+                {
+                    if (flag2)
+                    {
+                        this.mTsEnum[i].Name = this.mTsEnum[i].Name + " (Updated!)";
+                    }
+                    else
+                    {
+                        this.mTsEnum[i].Name = this.mTsEnum[i].Name + " (NEW!)";
+                    }
+                    index = this.comboTileSet.Items.Add(this.mTsEnum[i]);
+                    this.comboTileSet.BackColor = Color.Red;
+                    if (this.GameDefaults.DEFLevelFile.ID == this.mTsEnum[i].ID)
+                    {
+                        num2 = index;
+                    }
+                }
+            }
+            if (num2 >= 0)
+            {
+                this.comboTileSet.SelectedIndex = num2;
+            }
+        }
+
+        protected override void YesButton_Click(object sender, EventArgs e)
+        {
+            this.GameDefaults.AllowHelps = this.checkHelp.Checked;
+            this.GameDefaults.AllowNextRound = this.checkLevelJump.Checked;
+            this.GameDefaults.AutoScale = this.checkAutoscale.Checked;
+            this.GameDefaults.Zwischenspiel = this.checkHisc.Checked;
+            this.GameDefaults.SoundOn = this.checkSound.Checked;
+            this.GameDefaults.MyPicBackground = this.checkMyPicBack.Checked;
+            this.GameDefaults.MyPicTiles = this.checkMyPicTiles.Checked;
+            this.GameDefaults.SkillLevel = this.comboSkill.SelectedIndex;
+            this.GameDefaults.ShowScore = this.checkScore.Checked;
+            this.GameDefaults.StartRound = JCh.CInt(this.startat.Text);
+            if (this.GameDefaults.StartRound < 1)
+            {
+                this.GameDefaults.StartRound = 1;
+            }
+            TileSetEnum enum2 = new TileSetEnum();
+            enum2.ID = this.GameDefaults.DEFLevelFile.ID;
+            enum2.Name = this.GameDefaults.DEFLevelFile.TileSetName;
+            enum2.Path = "";
+            enum2.LastUpdate = this.GameDefaults.DEFLevelFile.LastUpdate;
+            base.DialogResult = DialogResult.OK;
+            try
+            {
+                if ((enum2.ID != ((TileSetEnum) this.comboTileSet.SelectedItem).ID) || JCh.IsLaterThan(((TileSetEnum) this.comboTileSet.SelectedItem).LastUpdate, enum2.LastUpdate))
+                {
+                    this.GameDefaults.DEFLevelFile = new TileSetNames();
+                    this.GameDefaults.DEFLevelFile.TileSetName = ((TileSetEnum)this.comboTileSet.SelectedItem).Name;
+                    this.GameDefaults.DEFLevelFile.ID = ((TileSetEnum)this.comboTileSet.SelectedItem).ID;
+                    this.GameDefaults.DEFLevelFile.Path = ((TileSetEnum)this.comboTileSet.SelectedItem).Path;
+                    this.GameDefaults.DEFLevelFile.LastUpdate = ((TileSetEnum)this.comboTileSet.SelectedItem).LastUpdate;
+                    base.DialogResult = DialogResult.Yes;
+                    this.tilesChanged = true;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            this.GameDefaults.SetSkills();
+            this.GameDefaults.Save();
+        }
+
+        private void PJOptions_Load(object sender, EventArgs e)
+        {
+            this.PlatformOnLoad();
+            this.NoButtonText = "Cancel";
+            this.YesButtonText = "Save";
+            this.checkAutoscale.Checked = this.GameDefaults.AutoScale;
+            this.checkSound.Checked = this.GameDefaults.SoundOn;
+            this.checkHelp.Checked = this.GameDefaults.AllowHelps;
+            this.checkLevelJump.Checked = this.GameDefaults.AllowNextRound;
+            this.checkHisc.Checked = this.GameDefaults.Zwischenspiel;
+            this.checkScore.Checked = this.GameDefaults.ShowScore;
+            this.comboSkill.SelectedIndex = this.GameDefaults.SkillLevel;
+            this.startat.Text = this.GameDefaults.StartRound.ToString();
+            if (this.inGame != GameStatusFlags.NotInitialized)
+            {
+                this.checkHelp.Enabled = false;
+                this.checkLevelJump.Enabled = false;
+                this.comboSkill.Enabled = false;
+                this.startat.Enabled = false;
+            }
+            this.checkMyPicBack.Checked = this.GameDefaults.MyPicBackground;
+            this.checkMyPicTiles.Checked = this.GameDefaults.MyPicTiles;
+            TileSetEnum item = new TileSetEnum();
+            item.ID = 0L;
+            item.Name = "Default TileSet";
+            this.comboTileSet.Items.Clear();
+            int num = 0;
+            int index = this.comboTileSet.Items.Add(item);
+            DirectoryInfo info = new DirectoryInfo(this.GameDefaults.SettingsPath);
+            foreach (FileSystemInfo info2 in info.GetFileSystemInfos())
+            {
+                if (info2.Extension.ToUpper() == ".TILESET")
+                {
+                    try
+                    {
+                        XmlTextReader reader;
+                        item = new TileSetEnum();
+                        using (FileStream stream = new FileStream(info2.FullName, FileMode.Open))
+                        {
+                            reader = new XmlTextReader(stream);
+                            item.Name = JCh.XMLGetTagValueByName(reader, "Name");
+                            reader.Close();
+                        }
+                        string str = "WelvaLio_";
+                        if (info2.Name.Substring(0, str.Length) == str)
+                        {
+                            item.ID = JCh.CLng(info2.Name.Substring(str.Length, info2.Name.Length - (str.Length + ".Tileset".Length)));
+                        }
+                        else
+                        {
+                            item.ID = 0L;
+                        }
+                        item.Path = this.GameDefaults.SettingsPath + @"\" + info2.Name;
+                        item.LastUpdate = info2.LastWriteTime.ToShortDateString();
+                        index = this.comboTileSet.Items.Add(item);
+                        if (this.GameDefaults.DEFLevelFile.ID == item.ID)
+                        {
+                            num = index;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            this.comboTileSet.SelectedIndex = num;
+            if (this.ScoreBoard.HasIP())
+            {
+                try
+                {
+                    this.PJws.Url = "http://levels5.tilegame.example/ws.asmx";
+                    AsyncCallback callback = new AsyncCallback(this.AddRemoteSets);
+                    this.PJws.BeginEnumTileSets(0L, (int)this.GameDefaults.DeviceType, callback, this.PJws);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        public void AddRemoteSets(IAsyncResult ar)
+        {
+            bool flag = false;
+            ws asyncState = (ws)ar.AsyncState;
+            try
+            {
+                this.mTsEnum = asyncState.EndEnumTileSets(ar);
+                flag = true;
+            }
+            catch
+            {
+            }
+            if (flag)
+            {
+                base.Invoke(new EventHandler(this.UpdateTileSetCombo));
+            }
+        }
+
+        private void setDefaults_Click(object sender, EventArgs e)
+        {
+            this.GameDefaults.SetDefaults();
+            this.PJOptions_Load(sender, e);
+        }
+
+        private void SetGraphics_Click(object sender, EventArgs e)
+        {
+            this.RenderEngine.OptionDlg();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (this.components != null))
+            {
+                this.components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.groupBox1 = new Panel();
+            this.checkMyPicTiles = new CheckBox();
+            this.checkMyPicBack = new CheckBox();
+            this.checkScore = new CheckBox();
+            this.checkHisc = new CheckBox();
+            this.checkSound = new CheckBox();
+            this.checkAutoscale = new CheckBox();
+            this.checkLevelJump = new CheckBox();
+            this.checkHelp = new CheckBox();
+            this.groupBox2 = new Panel();
+            this.label1 = new Label();
+            this.comboTileSet = new ComboBox();
+            this.startat = new TextBox();
+            this.comboSkill = new ComboBox();
+            this.setDefaults = new Button();
+            this.SetGraphics = new Button();
+            this.groupBox1.SuspendLayout();
+            this.groupBox2.SuspendLayout();
+            base.SuspendLayout();
+            this.groupBox1.Anchor = (AnchorStyles) ((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right);
+            this.groupBox1.Controls.Add(this.checkMyPicTiles);
+            this.groupBox1.Controls.Add(this.checkMyPicBack);
+            this.groupBox1.Controls.Add(this.checkScore);
+            this.groupBox1.Controls.Add(this.checkHisc);
+            this.groupBox1.Controls.Add(this.checkSound);
+            this.groupBox1.Controls.Add(this.checkAutoscale);
+            this.groupBox1.Controls.Add(this.checkLevelJump);
+            this.groupBox1.Controls.Add(this.checkHelp);
+            this.groupBox1.Location = new Point(0, 90);
+            this.groupBox1.Name = "groupBox1";
+            this.groupBox1.Size = new Size(240, 0x9c);
+            this.checkMyPicTiles.Location = new Point(8, 0x1d);
+            this.checkMyPicTiles.Name = "checkMyPicTiles";
+            this.checkMyPicTiles.Size = new Size(0xc7, 20);
+            this.checkMyPicTiles.TabIndex = 2;
+            this.checkMyPicTiles.Text = "My Pictures Tiles";
+            this.checkMyPicBack.Location = new Point(8, 3);
+            this.checkMyPicBack.Name = "checkMyPicBack";
+            this.checkMyPicBack.Size = new Size(0xc7, 20);
+            this.checkMyPicBack.TabIndex = 3;
+            this.checkMyPicBack.Text = "My Pictures Backgrounds";
+            this.checkScore.Location = new Point(8, 0x37);
+            this.checkScore.Name = "checkScore";
+            this.checkScore.Size = new Size(100, 20);
+            this.checkScore.TabIndex = 4;
+            this.checkScore.Text = "Show Score";
+            this.checkHisc.Location = new Point(8, 0x51);
+            this.checkHisc.Name = "checkHisc";
+            this.checkHisc.Size = new Size(0xce, 20);
+            this.checkHisc.TabIndex = 5;
+            this.checkHisc.Text = "Hiscore Between rounds";
+            this.checkSound.Location = new Point(0x86, 0x84);
+            this.checkSound.Name = "checkSound";
+            this.checkSound.Size = new Size(100, 20);
+            this.checkSound.TabIndex = 6;
+            this.checkSound.Text = "Sound On";
+            this.checkAutoscale.Location = new Point(0x86, 0x37);
+            this.checkAutoscale.Name = "checkAutoscale";
+            this.checkAutoscale.Size = new Size(100, 20);
+            this.checkAutoscale.TabIndex = 7;
+            this.checkAutoscale.Text = "Autoscale On";
+            this.checkLevelJump.Location = new Point(8, 0x6b);
+            this.checkLevelJump.Name = "checkLevelJump";
+            this.checkLevelJump.Size = new Size(220, 20);
+            this.checkLevelJump.TabIndex = 8;
+            this.checkLevelJump.Text = "Allow jump to next round";
+            this.checkHelp.Location = new Point(8, 0x84);
+            this.checkHelp.Name = "checkHelp";
+            this.checkHelp.Size = new Size(100, 20);
+            this.checkHelp.TabIndex = 9;
+            this.checkHelp.Text = "Allow Help";
+            this.groupBox2.Controls.Add(this.label1);
+            this.groupBox2.Controls.Add(this.comboTileSet);
+            this.groupBox2.Controls.Add(this.startat);
+            this.groupBox2.Controls.Add(this.comboSkill);
+            this.groupBox2.Location = new Point(0, 0x1f);
+            this.groupBox2.Name = "groupBox2";
+            this.groupBox2.Size = new Size(240, 0x39);
+            this.label1.Location = new Point(0xa2, 3);
+            this.label1.Name = "label1";
+            this.label1.Size = new Size(0x2d, 15);
+            this.label1.Text = "Start at";
+            this.comboTileSet.Location = new Point(8, 30);
+            this.comboTileSet.Name = "comboTileSet";
+            this.comboTileSet.Size = new Size(0xe2, 0x16);
+            this.comboTileSet.TabIndex = 12;
+            this.startat.Location = new Point(0xd1, 3);
+            this.startat.Name = "startat";
+            this.startat.Size = new Size(0x19, 0x15);
+            this.startat.TabIndex = 14;
+            this.startat.Text = "1";
+            this.comboSkill.Items.Add("Novice");
+            this.comboSkill.Items.Add("Advanced");
+            this.comboSkill.Items.Add("Expert");
+            this.comboSkill.Location = new Point(8, 3);
+            this.comboSkill.Name = "comboSkill";
+            this.comboSkill.Size = new Size(0x94, 0x16);
+            this.comboSkill.TabIndex = 0;
+            this.setDefaults.Location = new Point(0x24, 0xfc);
+            this.setDefaults.Name = "setDefaults";
+            this.setDefaults.Size = new Size(0x48, 0x16);
+            this.setDefaults.TabIndex = 2;
+            this.setDefaults.Text = "Defaults";
+            this.SetGraphics.Location = new Point(0x72, 0xfc);
+            this.SetGraphics.Name = "SetGraphics";
+            this.SetGraphics.Size = new Size(0x5d, 0x16);
+            this.SetGraphics.TabIndex = 3;
+            this.SetGraphics.Text = "Graphics";
+            this.SetGraphics.Visible = false;
+            base.AutoScaleDimensions = new SizeF(96f, 96f);
+            base.AutoScaleMode = AutoScaleMode.Dpi;
+            base.ClientSize = new Size(240, 320);
+            base.Controls.Add(this.SetGraphics);
+            base.Controls.Add(this.setDefaults);
+            base.Controls.Add(this.groupBox2);
+            base.Controls.Add(this.groupBox1);
+            base.Location = new Point(0, 0);
+            base.Name = "PJOptionsDialog";
+            base.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+            base.Resize += new EventHandler(this.PJOptions_Resize);
+            base.Load += new EventHandler(this.PJOptions_Load);
+            this.groupBox1.ResumeLayout(false);
+            this.groupBox2.ResumeLayout(false);
+            base.ResumeLayout(false);
+        }
+    }
+}
