@@ -11,6 +11,7 @@ using Microsoft.WindowsCE.Forms;
 using System.ComponentModel;
 
 using IxroRia;
+using WebGameFrame = IxroRia.WebGameFrame;
 
 #endregion
 

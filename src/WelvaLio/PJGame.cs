@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using Microsoft.WindowsCE.Forms;
 using IxroRia;
+using WebGameFrame = IxroRia.WebGameFrame;
 
 namespace WelvaLio
 {

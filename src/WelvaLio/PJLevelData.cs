@@ -455,7 +455,7 @@ namespace WelvaLio
 
         public int GetFirstLevel()
         {
-            if (this.GameDefaults.StartRound == 0 || (this.GameDefaults.RandomLevel && this.GameState.CurrentMode == GameModes.Normal))
+            if (this.GameDefaults.StartRound == 0 || (this.GameDefaults.RandomLevel && this.GameState.CurrentMode == GameModis.PL_SOLIT))
             {
                 this.GameState.CurrentLevel = JCh.Rnd.Next(this.MAXROUNDS) - 1;
             }

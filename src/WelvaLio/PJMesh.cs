@@ -9,14 +9,6 @@ using Microsoft.WindowsMobile.DirectX.Direct3D;
 
 namespace WelvaLio
 {
-	public enum PJMeshTypes
-	{
-		Background,
-		Dragon,
-		Johgg,
-		ScoreBall
-	}
-
 	/// <summary>
 	/// This class encapsulates a polygon mesh. Individual meshes may be loaded and rendered through
 	/// the Common utility object, or custom mesh creation and rendering routines can be implemented

@@ -196,7 +196,7 @@ namespace WelvaLio
             this.checkScore.Checked = this.GameDefaults.ShowScore;
             this.comboSkill.SelectedIndex = this.GameDefaults.SkillLevel;
             this.startat.Text = this.GameDefaults.StartRound.ToString();
-            if (this.inGame != GameStatusFlags.NotInitialized)
+            if (this.inGame != GameStatusFlags.GAMESTART)
             {
                 this.checkHelp.Enabled = false;
                 this.checkLevelJump.Enabled = false;

@@ -305,10 +305,10 @@ namespace WelvaLio
         switch (specialLevel)
         {
           case 1:
-            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile3DMesh, "TileBox2ppc.x", LevelData.TileSetImages[0], -1);
+            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[0], -1);
             break;
           default:
-            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile3DMesh, "Tile16ppc.x", LevelData.TileSetImages[0], -1);
+            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "Tile16ppc.x", LevelData.TileSetImages[0], -1);
             break;
         }
       }
@@ -345,7 +345,7 @@ namespace WelvaLio
       this.MyTile[TileNo].y = sizey * (LevelData.GameState.LayoutY / 2) - ((sizey * (int)(TileNo / LevelData.GameState.LayoutX)) + 27);
       this.MyTile[TileNo].StoneNr = LevelData.currentTileSet[TileNo].StoneNr;
       if (!this.EngineDefaults.FastStones)
-        this.MyTile[TileNo].Create(this.mainDevice, PJMeshTypes.Tile3DMesh, "TileBox2ppc.x", LevelData.TileSetImages[0],
+        this.MyTile[TileNo].Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[0],
           LevelData.currentTileSet[TileNo].StoneNr, this.MasterTile);
     }
 
@@ -1126,7 +1126,7 @@ namespace WelvaLio
 
       string Prompt = "";
       int helpMsg = 3;
-      if (this.LevelData.GameState.CurrentMode != GameModis.PL_SINGLE)
+      if (this.LevelData.GameState.CurrentMode != GameModis.PL_SOLIT)
         helpMsg = (int)((this.LevelData.GameState.SecondsAllowed / 4) % 7);
       switch (helpMsg)
       {

@@ -23,6 +23,7 @@ namespace WelvaLio
         PL_SOLIT = 0,   //solitaire mode
         PL_TOURN,       //tournament mode
         PL_CHALL,       //2 player challenge
+        NA_GAME         //no game yet
     };
 
     public enum AnimTasks
@@ -94,7 +95,8 @@ namespace WelvaLio
         GAMERUNS,
         GAMEENDING,
         GAMEMPSTART,
-        GAMEWAITING
+        GAMEWAITING,
+        GAMEENIT
     }
 
     public enum MoveTypes : byte
