@@ -348,7 +348,7 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
                 float t1 = (a - p[i]) / d[i], t2 = (b - p[i]) / d[i];
                 tNear = Math.Max(tNear, Math.Min(t1, t2));
                 tFar = Math.Min(tFar, Math.Max(t1, t2));
-                if (tNear > tFar)
+                if (!(tNear <= tFar))
                     return false;
             }
             return true;

@@ -149,7 +149,7 @@ namespace Microsoft.WindowsMobile.DirectX
             return m;
         }
 
-        /// <summary>Gauss-Jordan inverse with partial pivoting.</summary>
+        /// <summary>Gauss-Jordan inverse with partial pivoting; a singular matrix gives NaN in every cell.</summary>
         public static Matrix Invert(Matrix source)
         {
             float[] a = source.ToArray(), r = Identity.ToArray();
@@ -160,7 +160,8 @@ namespace Microsoft.WindowsMobile.DirectX
                     if (Math.Abs(a[row * 4 + col]) > Math.Abs(a[pivot * 4 + col]))
                         pivot = row;
                 if (a[pivot * 4 + col] == 0)
-                    throw new ArithmeticException("Matrix is not invertible");
+                    return FromArray(new float[] { float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN,
+                        float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN, float.NaN });
                 for (int k = 0; k < 4; k++)
                 {
                     float t = a[col * 4 + k]; a[col * 4 + k] = a[pivot * 4 + k]; a[pivot * 4 + k] = t;
