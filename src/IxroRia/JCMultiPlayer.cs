@@ -171,7 +171,7 @@ namespace IxroRia
         public void ShutDown()
         {
             int cnt;
-            MPTelegram tele;
+            MPTelegram tele = null;
 
             // First, if we have a outgoing socket
             // tell our self to leave
@@ -207,6 +207,12 @@ namespace IxroRia
                 {
                     foreach (byte key in Visitors.Keys)
                     {
+                        // tcp visitors do not hear the leave sent above
+                        MPPlayers playerRec = (MPPlayers)Visitors[key];
+                        if (tele != null && playerRec.myNetHelper != null)
+                        {
+                            playerRec.myNetHelper.NetSendUpdateTo(tele);
+                        }
                         CloseTheThread(key, true);
                     }
                     Visitors.Clear();
@@ -229,6 +235,15 @@ namespace IxroRia
                 myNetHelper.Stop();
                 myNetHelper = null;
             }
+
+            // Ready for the next session, hosted or joined
+            if (!isHost)
+            {
+                MPCurrentSession = new MPSession(true);
+            }
+            isHost = false;
+            isRunning = false;
+            VisitorID = 0;
         }
 
         /// <summary>
@@ -403,6 +418,7 @@ namespace IxroRia
             {
                 // Remove the failed session from the list
                 Lobby.RemoveSession(pSession);
+                MPCurrentSession = new MPSession(true);
                 if (myNetHelper != null)
                 {
                     myNetHelper.Stop();

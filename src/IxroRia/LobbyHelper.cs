@@ -344,6 +344,7 @@ namespace IxroRia
 
                     // A guid as a return value means it worked
                     this.isWebRegistered = false;
+                    mySession.SessionID = Guid.Empty;
                 }
                 catch (Exception e)
                 {

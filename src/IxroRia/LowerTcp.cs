@@ -113,10 +113,14 @@ namespace IxroRia
         }
         public static int ReadBytes(Socket s,byte[] buf)
         {
-            int hr;
+            int hr = 0, l;
             int bufSize = 512;
-            hr = s.Receive(buf,bufSize,SocketFlags.None);
-            return hr;
+            do
+            {
+                l = s.Receive(buf, hr, bufSize - hr, SocketFlags.None);
+                hr += l;
+            } while (l > 0 && hr < bufSize);
+            return (l > 0) ? hr : 0;
         }
         public static int ReadBytes(Socket s, byte[] buf, int timeOut)
         {

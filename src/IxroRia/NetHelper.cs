@@ -77,6 +77,10 @@ namespace IxroRia
 			try
 			{
 				EndAll = true;
+                if (ConnectionSocket != null)
+                {
+                    ConnectionSocket.Close();
+                }
                 if (!bUseTcp)
                 {
                     if (udp_reciever != null)

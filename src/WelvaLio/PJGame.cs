@@ -1639,6 +1639,7 @@ namespace WelvaLio
 
 					lock (this.MPData.InTelegramQue)
 						{
+							if (this.MPData.InTelegramQue.Count == 0) break; // emptied by the network thread's event call
 							QueTele = (MPTelegram) (this.MPData.InTelegramQue.Dequeue());
 					}
 
@@ -1668,10 +1669,13 @@ namespace WelvaLio
 							LevelData.GameState.TilesField = mpti_p.Tiles.Length;
 							LevelData.GameState.InitTileState(LevelData.GameState.TilesField);
 
+							LevelData.GameState.StonesLeft = 0;
 							for (int j=0;j<LevelData.GameState.TilesField;j++)
 							{
 								LevelData.GameState.Tiles[j] = mpti_p.Tiles[j];
+								if (mpti_p.Tiles[j] > 0) LevelData.GameState.StonesLeft++;
 							}
+							LevelData.GameState.orgStonesLeft = LevelData.GameState.StonesLeft;
 							LevelData.InitializeTileSetFromState();
 							RenderEngine.RecalcStonesSizes(false); // Reorganises Screen from X nxy x n based on LayoutX & LayoutY and current screen size
 							CleanPlayField();
