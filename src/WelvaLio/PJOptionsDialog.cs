@@ -406,6 +406,7 @@ namespace WelvaLio
             this.setDefaults.Size = new Size(0x48, 0x16);
             this.setDefaults.TabIndex = 2;
             this.setDefaults.Text = "Defaults";
+            this.setDefaults.Click += new EventHandler(this.setDefaults_Click);
             this.SetGraphics.Location = new Point(0x72, 0xfc);
             this.SetGraphics.Name = "SetGraphics";
             this.SetGraphics.Size = new Size(0x5d, 0x16);

@@ -11,18 +11,23 @@ namespace WelvaLio.Tests
         /// <summary>Starts a solitaire game for "Ann" through New Game and its dialog.</summary>
         private static GameWindow StartSolitaire()
         {
+            return StartGame(GameModis.PL_SOLIT);
+        }
+
+        private static GameWindow StartGame(GameModis mode)
+        {
             GameWindow frm = GameWindow.Start();
             using (GameWindow.Answer<PJNewGameDialog>(dlg =>
             {
                 foreach (Control c in dlg.Controls)
                 {
                     if (c is TextBox) c.Text = "Ann";
-                    if (c is ComboBox) ((ComboBox)c).SelectedIndex = (int)GameModis.PL_SOLIT;
+                    if (c is ComboBox) ((ComboBox)c).SelectedIndex = (int)mode;
                 }
                 dlg.Menu.MenuItems[0].PerformClick();
             }))
                 frm.MenuItem("New Game").PerformClick();
-            frm.Step(40);
+            frm.Run(40);
             return frm;
         }
 
@@ -38,6 +43,8 @@ namespace WelvaLio.Tests
                     int nr = a.StoneNr;
                     a.Create(b.StoneNr, a.X, a.Y, 0);
                     b.Create(nr, b.X, b.Y, 0);
+                    ld.GameState.SetTileTo(a.Y * ld.GameState.LayoutX + a.X, (byte)a.StoneNr);
+                    ld.GameState.SetTileTo(i, (byte)nr);
                 }
             }
         }
@@ -77,7 +84,7 @@ namespace WelvaLio.Tests
                 Assert.Equal(GameModis.PL_SOLIT, gs.CurrentMode);
                 Assert.Equal("Ann", gs.CurrentPlayer().ScoreRecord.PlayerName);
                 Assert.Equal(64, gs.StonesLeft);
-                GameWindow.Pump(1300);
+                frm.Run(0, 1300);
                 Assert.Equal("Left: 64", frm.Menu.MenuItems[0].Text);
             }
         }
@@ -96,7 +103,7 @@ namespace WelvaLio.Tests
                 long score = gs.CurrentPlayer().ScoreRecord.Score;
                 Assert.True(score > 0);
 
-                frm.Step(40);
+                frm.Run(40);
                 Point other = NoMatchFor(frm.TheGame.LevelData, 0, 2);
                 frm.Click(frm.PixelOf(0, 2));
                 frm.Click(frm.PixelOf(other.X, other.Y));
@@ -116,6 +123,164 @@ namespace WelvaLio.Tests
                 frm.Press(Keys.D5);
                 Assert.Equal(62, frm.TheGame.LevelData.GameState.StonesLeft);
                 Assert.Equal(0, frm.TheGame.LevelData.GetTileNr(0, 1));
+            }
+        }
+
+        [Fact]
+        public void HintShowsAPairAndCostsPointsAndAHelp()
+        {
+            using (GameWindow frm = StartGame(GameModis.PL_TOURN))
+            {
+                PJPlayer player = frm.TheGame.LevelData.GameState.CurrentPlayer();
+                player.ScoreRecord.Score = 500;
+                int helps = player.helps;
+                frm.Run(0, 1100);
+                frm.Menu.MenuItems[0].PerformClick();
+                Assert.Equal(helps - 1, player.helps);
+                Assert.Equal(500 - 10 * frm.TheGame.LevelData.GameDefaults.DefPoints, player.ScoreRecord.Score);
+                int flashed = 0;
+                foreach (PJTiles t in frm.TheGame.LevelData.currentTileSet)
+                    foreach (AnimationData a in t.AnimData)
+                        if (a.AnimTask == AnimTasks.FLASHSTONE)
+                            flashed++;
+                Assert.Equal(2, flashed);
+            }
+        }
+
+        [Fact]
+        public void TournamentRoundsShowTheHiscoresAndTheTimerEndsTheGame()
+        {
+            using (GameWindow frm = StartGame(GameModis.PL_TOURN))
+            {
+                PJGameState gs = frm.TheGame.LevelData.GameState;
+                frm.TheGame.LevelData.GameDefaults.AllowNextRound = true;
+                gs.StonesLeft = frm.TheGame.LevelData.MinPiece;
+                frm.Run(0, 1100);
+                int level = gs.CurrentLevel;
+                using (DialogAnswer hiscores = GameWindow.Yes<PJHiscDlg>())
+                {
+                    frm.MenuItem("Next Level").PerformClick();
+                    Assert.Equal(1, hiscores.Answered);
+                }
+                Assert.Equal(level + 1, gs.CurrentLevel);
+                frm.Run(40);
+
+                gs.SecondsAllowed = 2;
+                using (DialogAnswer hiscores = GameWindow.Yes<PJHiscDlg>())
+                {
+                    frm.Run(0, 5000, () => gs.TITSHOW == GameStatusFlags.GAMESTART);
+                    Assert.Equal(1, hiscores.Answered);
+                }
+                Assert.Equal(0, gs.SecondsAllowed);
+                Assert.Equal(GameStatusFlags.GAMESTART, gs.TITSHOW);
+            }
+        }
+
+        [Fact]
+        public void EndGameAsksFirstThenListsTheScoreAndReturnsToTheIntro()
+        {
+            using (GameWindow frm = StartSolitaire())
+            {
+                using (GameWindow.No<PJBaseDialog>())
+                    frm.MenuItem("End Game").PerformClick();
+                Assert.Equal(GameStatusFlags.GAMERUNS, frm.TheGame.LevelData.GameState.TITSHOW);
+
+                using (GameWindow.Yes<PJBaseDialog>())
+                    frm.MenuItem("End Game").PerformClick();
+                using (DialogAnswer hiscores = GameWindow.Yes<PJHiscDlg>())
+                {
+                    frm.Refresh();
+                    Assert.Equal(1, hiscores.Answered);
+                }
+                Assert.Equal(GameStatusFlags.GAMESTART, frm.TheGame.LevelData.GameState.TITSHOW);
+                Assert.Equal("New Game", frm.Menu.MenuItems[0].Text);
+            }
+        }
+
+        [Fact]
+        public void SoundMenuTurnsTheSoundsOffAndOn()
+        {
+            using (GameWindow frm = GameWindow.Start())
+            {
+                MenuItem sound = frm.MenuItem("Sound");
+                Assert.True(frm.TheGame.RenderEngine.PlaySound(SoundIDs.ABOUT, 0, 0, 0));
+                sound.PerformClick();
+                Assert.False(sound.Checked);
+                Assert.False(frm.TheGame.RenderEngine.PlaySound(SoundIDs.ABOUT, 0, 0, 0));
+                sound.PerformClick();
+                Assert.True(frm.TheGame.LevelData.GameDefaults.SoundOn);
+            }
+        }
+
+        [Fact]
+        public void OptionsSaveTheSettingsAndDefaultsResetThem()
+        {
+            using (GameWindow frm = GameWindow.Start())
+            {
+                using (GameWindow.Answer<PJOptionsDialog>(dlg =>
+                {
+                    ((CheckBox)dlg.Controls.Find("checkSound", true)[0]).Checked = false;
+                    ((ComboBox)dlg.Controls.Find("comboSkill", true)[0]).SelectedIndex = 2;
+                    dlg.Controls.Find("startat", true)[0].Text = "3";
+                    dlg.Menu.MenuItems[0].PerformClick();
+                }))
+                    frm.MenuItem("Options...").PerformClick();
+                PJGameDefaults saved = new PJGameDefaults(frm.TheGame.LevelData.GameDefaults.DeviceType,
+                    frm.TheGame.LevelData.GameDefaults.SettingsPath, frm.TheGame.LevelData.GameDefaults.UserPath);
+                Assert.False(saved.SoundOn);
+                Assert.Equal(2, saved.SkillLevel);
+                Assert.Equal(3, saved.StartRound);
+
+                bool skillEnabled = true;
+                using (GameWindow.Answer<PJOptionsDialog>(dlg =>
+                {
+                    ((Button)dlg.Controls.Find("setDefaults", true)[0]).PerformClick();
+                    skillEnabled = dlg.Controls.Find("comboSkill", true)[0].Enabled;
+                    dlg.Menu.MenuItems[0].PerformClick();
+                }))
+                    frm.MenuItem("Options...").PerformClick();
+                Assert.True(skillEnabled);
+                Assert.True(frm.TheGame.LevelData.GameDefaults.SoundOn);
+                Assert.Equal(1, frm.TheGame.LevelData.GameDefaults.SkillLevel);
+            }
+
+            using (GameWindow frm = StartSolitaire())
+            {
+                bool skillEnabled = true;
+                using (GameWindow.Answer<PJOptionsDialog>(dlg =>
+                {
+                    skillEnabled = dlg.Controls.Find("comboSkill", true)[0].Enabled;
+                    dlg.Menu.MenuItems[1].PerformClick();
+                }))
+                    frm.MenuItem("Options...").PerformClick();
+                Assert.False(skillEnabled);
+            }
+        }
+
+        [Fact]
+        public void ContinueLaterSavesTheGameAndTheNextStartResumesIt()
+        {
+            byte[] tiles;
+            using (GameWindow frm = StartSolitaire())
+            {
+                MakeLeftColumnPair(frm.TheGame.LevelData);
+                frm.Press(Keys.Return);
+                frm.Press(Keys.Down);
+                frm.Press(Keys.Return);
+                tiles = (byte[])frm.TheGame.LevelData.GameState.Tiles.Clone();
+                frm.MenuItem("Continue later").PerformClick();
+                Assert.False(frm.bIsReady);
+            }
+            using (GameWindow frm = GameWindow.Start(true))
+            {
+                frm.Refresh();
+                PJGameState gs = frm.TheGame.LevelData.GameState;
+                Assert.Equal(GameStatusFlags.GAMERUNS, gs.TITSHOW);
+                Assert.Equal(GameModis.PL_SOLIT, gs.CurrentMode);
+                Assert.Equal("Ann", gs.CurrentPlayer().ScoreRecord.PlayerName);
+                Assert.Equal(tiles, gs.Tiles);
+                Assert.Equal(0, frm.TheGame.LevelData.GetTileNr(0, 0));
+                Assert.Equal(tiles[16], (byte)frm.TheGame.LevelData.GetTileNr(0, 2));
             }
         }
     }

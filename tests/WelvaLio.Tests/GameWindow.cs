@@ -30,7 +30,7 @@ namespace WelvaLio.Tests
             Application.DoEvents();
             frm.InitForm();
             frm.bIsReady = true;
-            Pump(100);
+            frm.Run(10);
             return frm;
         }
 
@@ -59,13 +59,23 @@ namespace WelvaLio.Tests
             OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
         }
 
-        /// <summary>Steps the running game as Program.Main's loop does, so the tiles reach their places.</summary>
-        public void Step(int frames)
+        /// <summary>
+        /// Runs the game as Program.Main's loop does: steps a running game by 0.1 s a frame
+        /// (so tiles reach their places), otherwise repaints, and pumps the window's events;
+        /// for the given frames, then until ms have passed or until is true.
+        /// </summary>
+        public void Run(int frames, int ms = 0, Func<bool> until = null)
         {
-            for (int i = 0; i < frames; i++)
+            int end = Environment.TickCount + ms;
+            for (int i = 0; i < frames || (Environment.TickCount - end < 0 && (until == null || !until())); i++)
             {
-                TheGame.UpdateObjects(0.1);
+                if (TheGame.LevelData.GameState.TITSHOW == GameStatusFlags.GAMERUNS)
+                    TheGame.UpdateObjects(0.1);
+                else
+                    Invalidate();
                 Application.DoEvents();
+                if (i >= frames)
+                    Thread.Sleep(10);
             }
         }
 
@@ -80,16 +90,6 @@ namespace WelvaLio.Tests
                         return new Point(px, py);
                 }
             throw new InvalidOperationException(string.Format("no pixel shows tile {0},{1}", x, y));
-        }
-
-        public static void Pump(int ms)
-        {
-            int end = Environment.TickCount + ms;
-            while (Environment.TickCount - end < 0)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
         }
 
         /// <summary>
