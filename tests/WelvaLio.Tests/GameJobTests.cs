@@ -198,6 +198,20 @@ namespace WelvaLio.Tests
         }
 
         [Fact]
+        public void ShowHiscoresListsTheLocalScores()
+        {
+            using (GameWindow frm = StartSolitaire())
+            {
+                PJGameState gs = frm.TheGame.LevelData.GameState;
+                gs.CurrentPlayer().ScoreRecord.Score = 77;
+                using (DialogAnswer hiscores = GameWindow.Yes<PJHiscDlg>())
+                    frm.MenuItem("Show Hiscores...").PerformClick();
+                Assert.Equal(77, gs.ScoreBoard.LocalTop10Scores[0].Score);
+                Assert.Equal("Ann", gs.ScoreBoard.LocalTop10Scores[0].PlayerName);
+            }
+        }
+
+        [Fact]
         public void SoundMenuTurnsTheSoundsOffAndOn()
         {
             using (GameWindow frm = GameWindow.Start())
