@@ -207,7 +207,11 @@ namespace WelvaLio
                         dialog2 = new PJBaseDialog("Downloading, please wait...");
                         dialog2.YesButtonHide();
                         dialog2.NoButtonText = "Cancel";
-                        dialog2.StartDownload(this.GFGetUpdateInfo());
+                        IxroRia.WebGameFrame.WGFUpdateInfo found = new IxroRia.WebGameFrame.WGFUpdateInfo();
+                        found.Url = updateInfo.Url;
+                        found.FileName = localFile;
+                        dialog2.GFcanInstall = flag2;
+                        dialog2.StartDownload(found);
                         dialog2.ShowDialog();
                         if (flag2)
                         {
