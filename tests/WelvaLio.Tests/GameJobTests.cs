@@ -31,22 +31,11 @@ namespace WelvaLio.Tests
             return frm;
         }
 
-        /// <summary>Makes the tiles at (0,0) and (0,1) a pair, swapping numbers inside the dealt layout.</summary>
+        /// <summary>Makes the tiles at (0,0) and (0,1) a pair, keeping a move left elsewhere.</summary>
         private static void MakeLeftColumnPair(PJLevelData ld)
         {
-            PJTiles a = ld.GetTile(0, 1);
-            for (int i = 2; i < ld.currentTileSet.Length && a.StoneNr != ld.GetTileNr(0, 0); i++)
-            {
-                PJTiles b = ld.currentTileSet[i];
-                if (b.StoneNr == ld.GetTileNr(0, 0) && b != a)
-                {
-                    int nr = a.StoneNr;
-                    a.Create(b.StoneNr, a.X, a.Y, 0);
-                    b.Create(nr, b.X, b.Y, 0);
-                    ld.GameState.SetTileTo(a.Y * ld.GameState.LayoutX + a.X, (byte)a.StoneNr);
-                    ld.GameState.SetTileTo(i, (byte)nr);
-                }
-            }
+            GameWindow.KeepAMoveLeft(ld);
+            GameWindow.Put(ld, 0, 1, ld.GetTileNr(0, 0));
         }
 
         /// <summary>A tile that does not match tile (x, y), by the game's kinds (35-38 and 39-42 match among themselves).</summary>
@@ -131,6 +120,7 @@ namespace WelvaLio.Tests
         {
             using (GameWindow frm = StartGame(GameModis.PL_TOURN))
             {
+                GameWindow.KeepAMoveLeft(frm.TheGame.LevelData);
                 PJPlayer player = frm.TheGame.LevelData.GameState.CurrentPlayer();
                 player.ScoreRecord.Score = 500;
                 int helps = player.helps;

@@ -15,7 +15,6 @@ namespace WelvaLio.Tests
     public class GameRulesTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "welvalio-rules-" + Guid.NewGuid().ToString("N"));
-        private readonly Form owner = new Form();
 
         public GameRulesTests()
         {
@@ -24,14 +23,18 @@ namespace WelvaLio.Tests
 
         public void Dispose()
         {
-            owner.Dispose();
-            Directory.Delete(dir, true);
+            // a game's engine saves its defaults here when it is finalized, which may be now
+            try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
-        /// <summary>A dealt solitaire game, running, as MainFrame starts it.</summary>
+        /// <summary>
+        /// A dealt solitaire game, running, as MainFrame starts it. Its window is made by the test
+        /// itself: xunit may build the test class on another thread, and Mono's Windows Forms
+        /// can hang when a window is used from a thread other than the one that made it.
+        /// </summary>
         private PJGame Deal(DeviceTypes device)
         {
-            PJGame game = new PJGame(owner, device, 0, 0, 0, 0, dir, dir, 1);
+            PJGame game = new PJGame(new Form(), device, 0, 0, 0, 0, dir, dir, 1);
             game.LevelData.GameState.CurrentMode = GameModis.PL_SOLIT;
             game.StartGame();
             game.LevelData.GameState.TITSHOW = GameStatusFlags.GAMERUNS;
@@ -40,9 +43,7 @@ namespace WelvaLio.Tests
 
         private static void Put(PJGame game, int x, int y, int nr)
         {
-            PJLevelData ld = game.LevelData;
-            ld.GetTile(x, y).Create(nr, x + ld.sx1, y + ld.sy1, 0);
-            ld.GameState.SetTileTo((y + ld.sy1) * ld.GameState.LayoutX + x + ld.sx1, (byte)nr);
+            GameWindow.Put(game.LevelData, x, y, nr);
         }
 
         /// <summary>Selects tile (x, y) as the keyboard does: press, then release.</summary>
@@ -61,6 +62,7 @@ namespace WelvaLio.Tests
         public void MatchingKindsAndTheirPointsAndPenalties()
         {
             PJGame game = Deal(DeviceTypes.CEP_POCKETPC);
+            GameWindow.KeepAMoveLeft(game.LevelData);
             int points = game.LevelData.GameDefaults.DefPoints;
 
             // the same kind, sliding out to the left: points for the rows between them
@@ -104,6 +106,7 @@ namespace WelvaLio.Tests
         public void InnerPairsNeedAFreeZigzagLine()
         {
             PJGame game = Deal(DeviceTypes.CEP_POCKETPC);
+            GameWindow.KeepAMoveLeft(game.LevelData);
 
             // walled in on a full board: neither slides out nor is joined
             Put(game, 2, 2, 7);

@@ -92,6 +92,23 @@ namespace WelvaLio.Tests
             throw new InvalidOperationException(string.Format("no pixel shows tile {0},{1}", x, y));
         }
 
+        /// <summary>Lays tile nr at (x, y) of the shown layout, in the tiles and in the saved state.</summary>
+        public static void Put(PJLevelData ld, int x, int y, int nr)
+        {
+            ld.GetTile(x, y).Create(nr, x + ld.sx1, y + ld.sy1, 0);
+            ld.GameState.SetTileTo((y + ld.sy1) * ld.GameState.LayoutX + x + ld.sx1, (byte)nr);
+        }
+
+        /// <summary>
+        /// A pair on the right edge of the 8 x 8 layout, so that a move is always left and a
+        /// solitaire game does not end with its play-again question.
+        /// </summary>
+        public static void KeepAMoveLeft(PJLevelData ld)
+        {
+            Put(ld, 7, 6, 1);
+            Put(ld, 7, 7, 1);
+        }
+
         /// <summary>
         /// Answers the next modal dialog of type T when it opens: answer gets the open dialog,
         /// and the returned action is run inside the dialog's own message loop.
