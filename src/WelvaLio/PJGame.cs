@@ -1750,6 +1750,7 @@ namespace WelvaLio
 									if (ind1 >= LevelData.GameState.Tiles.Length || ind1 >= LevelData.currentTileSet.Length) break;
 									this.XX1 = mpmove_p.PosX;
 									this.YY1 = mpmove_p.PosY;
+									if (LevelData.currentTileSet[ind1].StoneNr == 0) LevelData.GameState.StonesLeft++; // not when the host's own Create comes back
 									LevelData.GameState.Tiles[ind1] = (byte) mpmove_p.MoveDirection;
 									LevelData.currentTileSet[ind1].Create(mpmove_p.MoveDirection,this.XX1, this.YY1, 0);
 									RenderEngine.SpawnTile(ind1);
@@ -1802,6 +1803,7 @@ namespace WelvaLio
 									if (stele.StoneNr[j] == 0 && LevelData.currentTileSet[j].StoneNr > 0 && LevelData.currentTileSet[j].StoneNr < 1000)
 									{
 										LevelData.currentTileSet[j].Delete(AnimDirections.IMPLODE);
+										LevelData.GameState.StonesLeft--;
 									}
 									else if (LevelData.currentTileSet[j].StoneNr == 0 && stele.StoneNr[j] > 0)
 									{
@@ -1809,6 +1811,7 @@ namespace WelvaLio
 										LevelData.GameState.Tiles[j] = stonetype;
 										LevelData.currentTileSet[j].Create(stonetype,(j % LevelData.GameState.LayoutX),(j / LevelData.GameState.LayoutX),0);
 										RenderEngine.SpawnTile(j); // Will set abs. stones
+										LevelData.GameState.StonesLeft++;
 										checkIt = true;
 									}
 								}

@@ -438,6 +438,7 @@ namespace WelvaLio {
         mePlayer = Player[chalwer];
         chalwer = 0;
         mPlayers = 1;
+        Player[0] = mePlayer;
         System.IO.FileStream fsw = new System.IO.FileStream(UserPath + "\\WelvaLio.state", System.IO.FileMode.Create, System.IO.FileAccess.Write);
         System.IO.StreamWriter stws = new System.IO.StreamWriter(fsw);
 

@@ -192,6 +192,58 @@ namespace WelvaLio.Tests
         }
 
         [Fact]
+        public void AVisitorKeepsItsOwnPlayerWhenTheChallengeIsSaved()
+        {
+            PJGameState gs = Deal(DeviceTypes.CEP_POCKETPC).LevelData.GameState;
+            gs.Player = new PJPlayer[] { new PJPlayer(), new PJPlayer() };
+            gs.Player[0].ScoreRecord.PlayerName = "Hana";
+            gs.Player[1].ScoreRecord.PlayerName = "Vic";
+            gs.mPlayers = 2;
+            gs.chalwer = 1;
+            Assert.True(gs.Save());
+            Assert.Equal("Vic", gs.CurrentPlayer().ScoreRecord.PlayerName);
+        }
+
+        /// <summary>Hands a telegram from the host to a visitor's game as its network thread does.</summary>
+        private static void Feed(PJGame game, TelegramTypes type, object body)
+        {
+            MPTelegram tele = new MPTelegram(0);
+            tele.TelegramType = type;
+            tele.Body = body;
+            game.MPData.InTelegramQue.Enqueue(tele);
+            game.OnMPEvents();
+        }
+
+        [Fact]
+        public void AVisitorCountsTheStonesTheHostBringsBackOrTakesAway()
+        {
+            PJGame game = new PJGame(new Form(), DeviceTypes.CEP_POCKETPC, 0, 0, 0, 0, dir, dir, 1);
+            PJGameState gs = game.LevelData.GameState;
+            gs.CurrentMode = GameModis.PL_CHALL;
+            MPTilesInfo ti = new MPTilesInfo();
+            ti.LayoutX = 8; ti.LayoutY = 8; ti.SecondsAllowed = 300;
+            ti.Tiles = new byte[64];
+            for (int i = 2; i < 64; i++) ti.Tiles[i] = (byte)(i % 34 + 1);
+            Feed(game, TelegramTypes.LevelLayout, ti);
+            Assert.Equal(62, gs.StonesLeft);
+
+            // a stone brought back, and the same Create once more as it comes back to the host
+            MPMoveInfo mo = new MPMoveInfo();
+            mo.MoveType = (byte)MoveTypes.Create; mo.MoveDirection = 5; mo.PosX = 1;
+            Feed(game, TelegramTypes.Move, mo);
+            Feed(game, TelegramTypes.Move, mo);
+            Assert.Equal(63, gs.StonesLeft);
+
+            // a sync brings the last gap back and takes two stones away
+            MPSyncTelegram sy = new MPSyncTelegram();
+            sy.Marked = new bool[64]; sy.Selected = new bool[64];
+            sy.StoneNr = (byte[])gs.Tiles.Clone();
+            sy.StoneNr[0] = 7; sy.StoneNr[62] = 0; sy.StoneNr[63] = 0;
+            Feed(game, TelegramTypes.Sync, sy);
+            Assert.Equal(62, gs.StonesLeft);
+        }
+
+        [Fact]
         public void LocalHiscoresStayBestFirstAndAGameKeepsOneEntry()
         {
             JCScores scores = new JCScores();
