@@ -366,6 +366,7 @@ namespace WelvaLio
 							} // for [i]
 						} // if tile there
 					} // for [x]
+					LevelData.GameState.CurrentPlayer().ScoreRecord.Score = l_highscore;
 
 					if (l_currscore_1 > 0) // when treasure found;
 					{
@@ -440,7 +441,7 @@ namespace WelvaLio
 				x=0;
 				for (;x<x2;x++)
 				{
-					if ((LevelData.GetTileNr(x,y2)!=0)&&(BamCheck(x,y2,x2,y2,0)!=1))
+					if ((LevelData.GetTileNr(x,y2)!=0)&&(BamCheck(x,y2,x1,y1,0)!=1))
 					{
 						ret=1;
 						break;
@@ -475,7 +476,7 @@ namespace WelvaLio
 					for (;x<X;x++)
 					{
 						if ((LevelData.GetTileNr(x,y2)!=0)&&
-							(BamCheck(x,y2,x2,y2,0)!=1))
+							(BamCheck(x,y2,x1,y1,0)!=1))
 						{
 							ret=1;
 							break;
@@ -510,7 +511,7 @@ namespace WelvaLio
 					for (;x<y2;x++)
 					{
 						if ((LevelData.GetTileNr(x2,x)!=0)&&
-							(BamCheck(x2,x,x2,y2,0)!=1))
+							(BamCheck(x2,x,x1,y1,0)!=1))
 						{
 							ret=1;
 							break;
@@ -545,7 +546,7 @@ namespace WelvaLio
 					for (;x<Y;x++)
 					{
 						if ((LevelData.GetTileNr(x2,x)!=0)&&
-							(BamCheck(x2,x,x2,y2,0)!=1))
+							(BamCheck(x2,x,x1,y1,0)!=1))
 						{
 							ret=1;
 							break;
@@ -650,7 +651,7 @@ namespace WelvaLio
 					j=Y1;
 					while ((i!=X2) || (j!=Y2))
 					{
-						if (matrix[j*xx+i+cx]==1)
+						if ((i!=X2) && (matrix[j*xx+i+cx]==1))
 						{
 							i+=cx;
 							if ((i!=X1) || (j!=Y1))
@@ -901,9 +902,9 @@ namespace WelvaLio
 							break;
 						}
 					}
-				} while ((cnt < m_XSTR) && (LevelData.GetTileNr(gKeyX,gKeyY) == 0));
+				} while ((cnt < m_YSTR) && (LevelData.GetTileNr(gKeyX,gKeyY) == 0));
 
-				if (cnt < m_XSTR)
+				if (cnt < m_YSTR)
 				{
 					this.ShowBigStone(gKeyX,gKeyY,1,LevelData.GameState.chalwer);
 				}
@@ -968,9 +969,9 @@ namespace WelvaLio
 							break;
 						}
 					}
-				} while((cnt < m_XSTR) && (LevelData.GetTileNr(gKeyX,gKeyY) == 0));
+				} while((cnt < m_YSTR) && (LevelData.GetTileNr(gKeyX,gKeyY) == 0));
 
-				if (cnt < m_XSTR)
+				if (cnt < m_YSTR)
 				{
 					this.ShowBigStone(gKeyX,gKeyY,1,LevelData.GameState.chalwer);
 				}
@@ -1476,7 +1477,7 @@ namespace WelvaLio
 					if (PresenceCnt%LevelData.GameDefaults.MaxSecs==0 && (LevelData.GameState.CurrentMode == GameModis.PL_TOURN || this.MPData.isHost))
 					{
 						// run a cycle to be sure that at least one stone is revived:
-						byte stonetype = (byte) JCh.Rnd.Next(42); // was 51 +1 !? stone #51 is not defined! Causes errors in Save/ i.e. position problems at start then
+						byte stonetype = (byte) (JCh.Rnd.Next(42) + 1); // the stone kinds are 1 to 42; 0 is an empty place
 						int revived = 0;
 						for(int run=0;(revived < 2) && (run<10);run++)
 						{

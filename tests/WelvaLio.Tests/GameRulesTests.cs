@@ -100,6 +100,16 @@ namespace WelvaLio.Tests
             Select(game, 0, 7);
             Assert.Equal(100 - 5 * points, Score(game));
             Assert.Equal(60, game.LevelData.GameState.StonesLeft);
+
+            // a pair in one row slides out to the left together, whichever is chosen first:
+            // no rows between them, no points
+            Put(game, 1, 2, 0);
+            Put(game, 0, 2, 11);
+            Put(game, 2, 2, 11);
+            Select(game, 2, 2);
+            Select(game, 0, 2);
+            Assert.Equal(0, game.LevelData.GetTileNr(2, 2));
+            Assert.Equal(100 - 5 * points, Score(game));
         }
 
         [Fact]
@@ -138,6 +148,19 @@ namespace WelvaLio.Tests
             Assert.Equal(0, game.LevelData.GetTileNr(2, 2));
             Assert.Equal(0, game.LevelData.GetTileNr(4, 4));
             Assert.True(Score(game) > before);
+
+            // a line that reaches the last column goes on down it: a point for each of its 10 fields
+            for (int y = 0; y < 6; y++)
+                for (int x = 0; x < 8; x++)
+                    Put(game, x, y, y == 2 || y == 3 ? 0 : 20);
+            Put(game, 0, 1, 7);
+            Put(game, 7, 4, 0);
+            Put(game, 7, 5, 7);
+            before = Score(game);
+            Select(game, 7, 5);
+            Select(game, 0, 1);
+            Assert.Equal(0, game.LevelData.GetTileNr(7, 5));
+            Assert.Equal(before + 10 * game.LevelData.GameDefaults.DefPoints, Score(game));
         }
 
         [Fact]
