@@ -61,9 +61,10 @@ namespace WelvaLio
             try
             {
                 FileStream fs = new FileStream(SettingsPath + @"\PJRD3D.defaults", FileMode.Create, FileAccess.Write);
-                StreamWriter sw = new StreamWriter(fs);
-                sw.Write(this);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fs))
+                {
+                    sw.Write(this);
+                }
 
             }
             catch (Exception)

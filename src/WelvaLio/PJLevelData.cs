@@ -167,7 +167,9 @@ namespace WelvaLio
                     }
                     else
                     {
-                        lDefaultNeeded = lCacheIsOld;
+                        if(lCacheIsOld)
+                            tsLevelData = LoadTileSetFromDisk(n);
+                        lDefaultNeeded = lCacheIsOld && tsLevelData != null;
                     }
                 }
             }
@@ -382,7 +384,7 @@ namespace WelvaLio
                 return false;
 
             int mx2 = -1;
-            int my2 = 1;
+            int my2 = -1;
             sx1 = this.GameState.LayoutX;
             sy1 = this.GameState.LayoutY;
             for (int y = 0; y < GameState.LayoutY; y++)
@@ -563,7 +565,7 @@ namespace WelvaLio
                 DirectoryInfo di = new DirectoryInfo(MainPath);
                 foreach(FileSystemInfo s in di.GetFileSystemInfos())
                 {
-                    if(s.Attributes == FileAttributes.Directory)
+                    if((s.Attributes & FileAttributes.Directory) != 0)
                     {
                         goon = FillList(MainPath + "\\" + s.Name, myList, id, NameMatch);
                         if(goon == false)
@@ -608,7 +610,8 @@ namespace WelvaLio
             {
                 System.Reflection.Assembly myAssembly = this.GetType().Assembly;
                 Stream bmpStream = myAssembly.GetManifestResourceStream("WelvaLio.Pictures." + ResName);
-                TileSetImages[(int)id] = new Bitmap( bmpStream );
+                using(Bitmap bmp = new Bitmap( bmpStream ))
+                    TileSetImages[(int)id] = new Bitmap( bmp ); // a copy: a bitmap needs its stream open while it lives
                 bmpStream.Close();
                 return true;
             }
@@ -641,6 +644,7 @@ namespace WelvaLio
                     if(tsLevelData.TBMs[i].ID == BMPID)
                     {
                         bmpStream.Write(tsLevelData.TBMs[i].rawdata, 0, tsLevelData.TBMs[i].size);
+                        bmpStream.Position = 0;
                         this.TileSetImages[(int)id] = new Bitmap( bmpStream );
                         return true;
                     }

@@ -440,10 +440,9 @@ namespace WelvaLio {
         mPlayers = 1;
         Player[0] = mePlayer;
         System.IO.FileStream fsw = new System.IO.FileStream(UserPath + "\\WelvaLio.state", System.IO.FileMode.Create, System.IO.FileAccess.Write);
-        System.IO.StreamWriter stws = new System.IO.StreamWriter(fsw);
-
-        stws.Write(this);
-        stws.Close();
+        using (System.IO.StreamWriter stws = new System.IO.StreamWriter(fsw)) {
+          stws.Write(this);
+        }
       } catch (Exception) {
         rVal = false;
       }
@@ -549,10 +548,9 @@ namespace WelvaLio {
       bool rVal = true;
       try {
         System.IO.FileStream fsw = new System.IO.FileStream(UserPath + "\\WelvaLio.config", System.IO.FileMode.Create, System.IO.FileAccess.Write);
-        System.IO.StreamWriter stw = new System.IO.StreamWriter(fsw);
-
-        stw.Write(this);
-        stw.Close();
+        using (System.IO.StreamWriter stw = new System.IO.StreamWriter(fsw)) {
+          stw.Write(this);
+        }
       } catch (Exception) {
         rVal = false;
       }
@@ -654,8 +652,9 @@ namespace WelvaLio {
       try {
         foreach (System.IO.FileSystemInfo fi in fDir.GetFileSystemInfos()) {
           if (fi.Extension.ToUpper() == ".TILESET") {
+            System.IO.FileStream sta = null;
             try {
-              System.IO.FileStream sta = new System.IO.FileStream(fi.FullName, System.IO.FileMode.Open);
+              sta = new System.IO.FileStream(fi.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
               System.Xml.XmlTextReader stw = new System.Xml.XmlTextReader(sta);
               stw.XmlResolver = null;
               DEFLevelFile.TileSetName = IxroRia.JCh.XMLGetTagValueByName(stw, "Name");
@@ -664,7 +663,7 @@ namespace WelvaLio {
               }
               stw.Close();
               String FilePathBaseName = "WelvaLio_";
-              if (fi.Name.Substring(0, FilePathBaseName.Length) == FilePathBaseName) {
+              if (fi.Name.StartsWith(FilePathBaseName)) {
                 DEFLevelFile.ID = IxroRia.JCh.CLng(fi.Name.Substring(FilePathBaseName.Length, fi.Name.Length - (FilePathBaseName.Length + (".Tileset".Length))));
               } else {
                 DEFLevelFile.ID = 0;
@@ -673,6 +672,9 @@ namespace WelvaLio {
               DEFLevelFile.LastUpdate = fi.LastWriteTime.ToShortDateString();
               break;
             } catch (Exception) {
+              if (sta != null) {
+                sta.Close();
+              }
             }
           }
         }

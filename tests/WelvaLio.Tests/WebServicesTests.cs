@@ -139,6 +139,19 @@ namespace WelvaLio.Tests
             Assert.Equal(id, level.GameDefaults.DEFLevelFile.ID);
             Assert.True(level.MAXROUNDS > 1);
 
+            // a newer set on the service, not wanted now: the cached one is dealt
+            level.GameDefaults.DEFLevelFile = new TileSetNames("Default", 0, "", "");
+            level.Load("");
+            Assert.Equal(1, level.MAXROUNDS);
+            level.GameDefaults.DEFLevelFile = new TileSetNames("", id, "", DateTime.Now.AddDays(2).ToShortDateString());
+            using (DialogAnswer later = GameWindow.No<PJBaseDialog>())
+            {
+                Assert.True(level.Load(""));
+                Assert.Equal(1, later.Answered);
+            }
+            Assert.Equal(id, level.GameDefaults.DEFLevelFile.ID);
+            Assert.True(level.MAXROUNDS > 1);
+
             level.GameState.CurrentMode = GameModis.PL_TOURN;
             game.StartGame();
             Assert.True(level.GameState.StonesLeft > 0);
