@@ -109,7 +109,9 @@ namespace WelvaLio
 					file = thisExe.GetManifestResourceStream("WelvaLio.Pictures.IntroScreen.jpg");
 				else
 					file = thisExe.GetManifestResourceStream("WelvaLio.Pictures.IntroScreenS.jpg");
-				Bitmap bitmap = new Bitmap(file);
+				Bitmap bitmap;
+				using(Bitmap fromFile = new Bitmap(file))
+					bitmap = new Bitmap(fromFile); // a copy: a bitmap needs its stream open while it lives
 				file.Close();
 				IntroScreen.Image = bitmap;
 			}
@@ -128,8 +130,10 @@ namespace WelvaLio
 				case GameStatusFlags.GAMEWAITING:
 					TheGame.OnMPEvents();
 					base.OnPaint (pe);
-					pe.Graphics.DrawString("Waiting for Host...",
-						new System.Drawing.Font("Tahoma",12,FontStyle.Bold), new System.Drawing.SolidBrush(Color.Yellow), 15, this.Height /2);
+					using(Font WaitFont = new System.Drawing.Font("Tahoma",12,FontStyle.Bold))
+					using(SolidBrush WaitBrush = new System.Drawing.SolidBrush(Color.Yellow))
+						pe.Graphics.DrawString("Waiting for Host...",
+							WaitFont, WaitBrush, 15, this.Height /2);
 					break;
 				case GameStatusFlags.GAMEMPSTART:
 					NowStart();
@@ -151,6 +155,7 @@ namespace WelvaLio
 						PJHiscDlg	HiscDlg = new PJHiscDlg(TheGame.LevelData.GameDefaults.DeviceType, TheGame.RenderEngine,
 							TheGame.LevelData.GameState, 0);
 						HiscDlg.ShowDialog();
+						HiscDlg.Dispose();
 					}
 					break;
 				case GameStatusFlags.GAMESTART:
@@ -167,9 +172,10 @@ namespace WelvaLio
 				pe.Graphics.Clear(Color.Black);
 				base.OnPaint (pe);
 
-				Font    BoldFont = new Font("Tahoma",12,FontStyle.Bold);
 				string	LintString = "Loading, please wait...";
-				pe.Graphics.DrawString(LintString, BoldFont, new System.Drawing.SolidBrush( Color.Yellow), 40, this.Height - 25*DPIFactor);
+				using(Font    BoldFont = new Font("Tahoma",12,FontStyle.Bold))
+				using(SolidBrush LintBrush = new System.Drawing.SolidBrush( Color.Yellow))
+					pe.Graphics.DrawString(LintString, BoldFont, LintBrush, 40, this.Height - 25*DPIFactor);
 			}
 		}
 
@@ -200,9 +206,13 @@ namespace WelvaLio
 					SetMenuStates();
 					this.Invalidate();
 
-					Graphics gr = this.CreateGraphics();
-					gr.Clear(Color.Black);
-					gr.DrawString("Waiting for Host...", new System.Drawing.Font("Tahoma",12,FontStyle.Bold), new System.Drawing.SolidBrush(Color.Yellow), 15, this.Height /2);
+					using(Graphics gr = this.CreateGraphics())
+					using(Font WaitFont = new System.Drawing.Font("Tahoma",12,FontStyle.Bold))
+					using(SolidBrush WaitBrush = new System.Drawing.SolidBrush(Color.Yellow))
+					{
+						gr.Clear(Color.Black);
+						gr.DrawString("Waiting for Host...", WaitFont, WaitBrush, 15, this.Height /2);
+					}
 					break;
 				}
 			}
@@ -235,6 +245,7 @@ namespace WelvaLio
 			{
 				TheGame.EndGame();
 			}
+			BaseDlg.Dispose();
 		}
 
 		private void nextLevelToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -254,6 +265,7 @@ namespace WelvaLio
 			PJHiscDlg	HiscDlg = new PJHiscDlg(TheGame.LevelData.GameDefaults.DeviceType, TheGame.RenderEngine,
 				TheGame.LevelData.GameState, ListMode);
 			HiscDlg.ShowDialog();
+			HiscDlg.Dispose();
 		}
 
 		private void			continueLaterToolStripMenuItem_Click(object sender, System.EventArgs e)
@@ -326,8 +338,7 @@ namespace WelvaLio
 			AboutDlg.ShowDialog();
 			if(AboutDlg.closeApp == true)
 			{
-				CancelEventArgs CEArgs = new CancelEventArgs(false);
-				OnClosing(CEArgs);
+				Close();
 
 			}
 		}

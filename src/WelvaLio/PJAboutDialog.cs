@@ -147,14 +147,18 @@ namespace WelvaLio
                 Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 WelvaLio.com.welvalio.UpdateInfo updateInfo = null;
                 string text1 = "http://updates.tilegame.example";
+                string checkError = null;
                 try
                 {
-                    com.welvalio.ws ws = new com.welvalio.ws();
-                    ws.Url = text1 + "/ws.asmx";
-                    updateInfo = ws.GetUpdateInfo(this.mGame.LevelData.GameState.ScoreBoard.GameGUID, "NET11", "CAB", this.mGame.LevelData.GameState.ScoreBoard.PlatformGUID, version.Major, version.Minor, version.Build);
+                    using (com.welvalio.ws ws = new com.welvalio.ws())
+                    {
+                        ws.Url = text1 + "/ws.asmx";
+                        updateInfo = ws.GetUpdateInfo(this.mGame.LevelData.GameState.ScoreBoard.GameGUID, "NET11", "CAB", this.mGame.LevelData.GameState.ScoreBoard.PlatformGUID, version.Major, version.Minor, version.Build);
+                    }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    checkError = "The update check failed: " + ex.Message;
                 }
                 Cursor.Current = Cursors.Default;
                 if ((updateInfo != null) && updateInfo.IsAvailable)
@@ -222,7 +226,7 @@ namespace WelvaLio
                 }
                 else
                 {
-                    dialog2 = new PJBaseDialog("No Updates currently available. Please check again later.");
+                    dialog2 = new PJBaseDialog(checkError ?? "No Updates currently available. Please check again later.");
                     dialog2.YesButtonText = "Ok";
                     dialog2.NoButtonHide();
                     dialog2.Text = "Update Check...";

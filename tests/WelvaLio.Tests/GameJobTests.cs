@@ -262,6 +262,18 @@ namespace WelvaLio.Tests
         }
 
         [Fact]
+        public void AboutClosesTheGameWhenItsUpdateIsToBeInstalled()
+        {
+            using (GameWindow frm = StartSolitaire())
+            {
+                using (GameWindow.Answer<PJAboutDialog>(dlg => { dlg.closeApp = true; dlg.Close(); }))
+                    frm.MenuItem("About...").PerformClick();
+                Assert.False(frm.bIsReady);
+                Assert.True(frm.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void ContinueLaterSavesTheGameAndTheNextStartResumesIt()
         {
             byte[] tiles;
