@@ -174,6 +174,7 @@ namespace WelvaLio
 			Rectangle tDest = new Rectangle(0,0,bmpWidth, bmpHeight);
 
 			tGraph.DrawImage(tBmp, tDest, tArea, GraphicsUnit.Pixel);
+			tGraph.Dispose();
 
 			return surfaceBmp;
 		}
@@ -190,6 +191,7 @@ namespace WelvaLio
 			Rectangle tDest = new Rectangle(0,0,bmpWidth, bmpHeight);
 
 			tGraph.DrawImage(tBmp, tDest, tArea, GraphicsUnit.Pixel);
+			tGraph.Dispose();
 
 			return surfaceBmp;
 		}
@@ -327,6 +329,8 @@ namespace WelvaLio
 					surfaceBitmap.Save(tStream, ImageFormat.Bmp);
 					tStream.Position = 0;
 					meshTextures[0] = TextureLoader.FromStream(device, tStream);
+					tStream.Close();
+					surfaceBitmap.Dispose();
 
 					this.meshTextures[1] = pGlobalMesh.BackMeshTexture;
 					this.isGlobalMesh = true;
@@ -338,6 +342,7 @@ namespace WelvaLio
 					string[] textureNames = null;
 					this.systemMemoryMesh =	MeshLoader.LoadMesh(device, tStream, MeshFlags.SystemMemory,
 						out meshMaterials, out textureNames);
+					tStream.Close();
 
 					VertexBuffer tBuff = systemMemoryMesh.VertexBuffer;
 					GraphicsStream tStrm;

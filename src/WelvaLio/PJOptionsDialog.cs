@@ -61,6 +61,7 @@ namespace WelvaLio
                 this.SetGraphics.Size = new Size(130, 0x18);
                 this.SetGraphics.Text = "Graphic Options...";
                 this.SetGraphics.Click += new EventHandler(this.SetGraphics_Click);
+                this.SetGraphics.Visible = true;
             }
         }
 
@@ -277,7 +278,14 @@ namespace WelvaLio
             }
             if (flag)
             {
-                base.Invoke(new EventHandler(this.UpdateTileSetCombo));
+                try
+                {
+                    base.Invoke(new EventHandler(this.UpdateTileSetCombo));
+                }
+                catch (InvalidOperationException)
+                {
+                    // the dialog was closed before the list came
+                }
             }
         }
 

@@ -242,13 +242,15 @@ namespace WelvaLio
       try
       {
         this.mySpriteBitmap = new System.Drawing.Bitmap(240, 64, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-        Graphics bg = Graphics.FromImage(this.mySpriteBitmap);
-        bg.DrawRectangle(new Pen(Color.Yellow), 2, 2, 232, 60);
+        using (Graphics bg = Graphics.FromImage(this.mySpriteBitmap))
+        using (Pen framePen = new Pen(Color.Yellow))
+          bg.DrawRectangle(framePen, 2, 2, 232, 60);
         Stream bmpStream = new MemoryStream();
         this.mySpriteBitmap.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Bmp);
         // it is possible to load a 240x64 non-power of 2 texture
         bmpStream.Position = 0;
         this.mySpriteTexture = TextureLoader.FromStream(mainDevice, bmpStream);
+        bmpStream.Close();
         this.myTextureSize.X = 0;
         this.myTextureSize.Y = 0;
         this.myTextureSize.Width = 240;
@@ -417,8 +419,8 @@ namespace WelvaLio
 
       // set the camera for our scene
       // is there any lights?
-      bool hasLights = this.EngineDefaults.LightsOn;
-      if (hasLights)
+      bool hasLights = false;
+      if (this.EngineDefaults.LightsOn)
       {
         //  see if we have enough lights to deal with
         Caps deviceCaps = this.mainDevice.DeviceCaps;
@@ -428,6 +430,7 @@ namespace WelvaLio
           this.mainDevice.Lights[0].Type = LightType.Directional;
           this.mainDevice.Lights[0].Diffuse = Color.White;
           this.mainDevice.Lights[0].Position = new Vector3(ViewPointX*2, ViewPointY*2, -50);
+          this.mainDevice.Lights[0].Direction = new Vector3(LookAtX - ViewPointX*2, LookAtY - ViewPointY*2, LookAtZ + 50);
           this.mainDevice.Lights[0].Range = 70.0f;
           this.mainDevice.Lights[0].Enabled = true;
           hasLights = true;
@@ -847,6 +850,11 @@ namespace WelvaLio
       {
         this.mainDevice.Dispose();
         this.mainDevice = null;
+        // the buffers belong to the old device: StartEngine makes them anew for the new one
+        if (this.vertexBuffer != null) this.vertexBuffer.Dispose();
+        if (this.indexBuffer != null) this.indexBuffer.Dispose();
+        this.vertexBuffer = null;
+        this.indexBuffer = null;
       }
 
       // Retrieve the current Adapter / Display mode information

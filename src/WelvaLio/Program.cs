@@ -39,6 +39,8 @@ namespace WelvaLio
             {
               frmMain.Invalidate();
               Thread.Sleep(200);
+              // a pause or the start screen is no time for the objects to move in
+              t0 = Environment.TickCount;
             };
             // With no Application.Run, this pump alone lets the form handle input and paint.
             Application.DoEvents();

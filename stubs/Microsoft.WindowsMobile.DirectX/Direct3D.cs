@@ -63,7 +63,7 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
     {
         public LightType Type;
         public Color Diffuse;
-        public Vector3 Position;
+        public Vector3 Position, Direction;
         public float Range;
         public bool Enabled;
     }
