@@ -349,8 +349,8 @@ namespace IxroRia
         }
 
         /// <summary>
-        /// Two sessions are equal when game type, port and the web flag match and their host
-        /// addresses agree one by one as text. Order counts, so the same addresses sorted
+        /// Two sessions are equal when game type, port and the web flag match and they have as many
+        /// host addresses, agreeing one by one as text. Order counts, so the same addresses sorted
         /// differently are unequal. Name, ID and player count are not compared.
         /// </summary>
         public override bool Equals(object obj)
@@ -359,6 +359,7 @@ namespace IxroRia
 
             if (this.GameType == o.GameType && this.HostPort == o.HostPort && this.isWeb == o.isWeb)
             {
+                if (HostIPs.Length != o.HostIPs.Length) return false;
                 for (int i = 0; i < o.HostIPs.Length; i++)
                     if (!HostIPs[i].ToString().Equals(o.HostIPs[i].ToString())) return false;
 

@@ -101,6 +101,11 @@ namespace WelvaLio.Tests
 			back.isWeb = s.isWeb;
 			Assert.Equal(s, back);
 
+			// a host with fewer addresses is another session, either way round
+			back.HostIPs = new IPAddress[] { s.HostIPs[0] };
+			Assert.NotEqual(s, back);
+			Assert.NotEqual(back, s);
+
 			// a telegram is no session, and a cut one is refused
 			byte[] cut = new byte[len - 3];
 			Array.Copy(b, cut, cut.Length);
