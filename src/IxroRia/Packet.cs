@@ -467,6 +467,8 @@ namespace IxroRia
 						break;
 					case TelegramTypes.Ping:
 						break;
+					case TelegramTypes.Pong:
+						break;
 					case TelegramTypes.Cheat:
 						break;
 					case TelegramTypes.StartGame:

@@ -65,6 +65,11 @@ namespace WelvaLio.Tests
 			MPMoveInfo mb = (MPMoveInfo)RoundTrip(t).Body;
 			Assert.Equal(new byte[] { 5, 17, 9, 7 }, new byte[] { mb.MoveType, mb.MoveDirection, mb.PosX, mb.PosY });
 
+			// the answer to a ping, which has no body
+			t = new MPTelegram(1);
+			t.TelegramType = TelegramTypes.Pong;
+			RoundTrip(t);
+
 			// a layout cut short is refused, and so is a foreign packet
 			t = new MPTelegram(0);
 			t.TelegramType = TelegramTypes.LevelLayout;
