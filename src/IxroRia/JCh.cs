@@ -177,6 +177,8 @@ namespace IxroRia
 				{
 					T = ((System.Drawing.Color)orgValue).ToArgb().ToString("X");
 				}
+				else if (Type2 == typeof(string))
+					T = System.Security.SecurityElement.Escape((string)orgValue);
 				else
 					T = orgValue.ToString(); 
 

@@ -197,7 +197,7 @@ namespace WelvaLio.Tests
         {
             PJGame game = Deal(DeviceTypes.CEP_POCKETPC);
             PJGameState gs = game.LevelData.GameState;
-            gs.CurrentPlayer().ScoreRecord.PlayerName = "Bo";
+            gs.CurrentPlayer().ScoreRecord.PlayerName = "Bo & <Jo>";
             gs.CurrentPlayer().ScoreRecord.Score = 1234;
             Assert.True(gs.Save());
 
@@ -205,7 +205,7 @@ namespace WelvaLio.Tests
             Assert.Equal(GameStatusFlags.GAMERUNS, loaded.TITSHOW);
             Assert.Equal(gs.Tiles, loaded.Tiles);
             Assert.Equal(gs.StonesLeft, loaded.StonesLeft);
-            Assert.Equal("Bo", loaded.CurrentPlayer().ScoreRecord.PlayerName);
+            Assert.Equal("Bo & <Jo>", loaded.CurrentPlayer().ScoreRecord.PlayerName);
             Assert.Equal(1234, loaded.CurrentPlayer().ScoreRecord.Score);
 
             File.WriteAllText(Path.Combine(dir, "WelvaLio.state"), "<PJGameState><TITSHOW>");
