@@ -145,6 +145,8 @@ namespace IxroRia
 						System.Array a1 = (System.Array)orgArray;
 						for (int i = 0; i < a1.Length; i++)
 						{
+							if (a1.GetValue(i) == null)
+								continue;
 							T = Type2.Name.ToString();
 							T = T.Substring(0, T.Length-2);
 							string T2 = a1.GetValue(i).ToString(); 
