@@ -447,7 +447,10 @@ namespace IxroRia
 											TT2 = System.Convert.ChangeType(System.Drawing.Color.FromArgb(System.Convert.ToInt32(CStr(TT),16)),TType2,null);
 											break;
 										default:
-											TT2 = System.Convert.ChangeType(TT,TType2,null);
+											if (TType2.IsEnum)
+												TT2 = Enum.Parse(TType2, CStr(TT));
+											else
+												TT2 = System.Convert.ChangeType(TT,TType2,null);
 											break;
 									}
 
