@@ -477,7 +477,7 @@ namespace IxroRia
 			return System.Environment.OSVersion.Version.Major;
 		}
 
-		public static bool Clone(object ToClone,object Target)
+		public static bool Clone(object ToClone,ref object Target)
 		{
 			if (Target==null)
 				Target = Activator.CreateInstance(ToClone.GetType());
