@@ -495,7 +495,8 @@ namespace IxroRia
 			i = 0;
 			foreach (PropertyInfo prop in ToClone.GetType().GetProperties())
 			{
-				tarProperties[i].SetValue(Target, prop.GetValue(ToClone,null),null);
+				if (tarProperties[i].CanWrite)
+					tarProperties[i].SetValue(Target, prop.GetValue(ToClone,null),null);
 				i++;
 			}
 			return true;
