@@ -42,9 +42,16 @@ namespace IxroRia
 		// <<<<<<<<<<<<<<<<<<<<<<<  API Calls
 
 
+		// an asynchronous sound is read after the call: its buffer stays pinned until the next sound
+		private static GCHandle soundPin;
+
 		public static bool PlaySound(byte[] buffer)
 		{
+			GCHandle lastPin = soundPin;
+			soundPin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
 			sndPlaySound(buffer,(SoundFlags)(SoundFlags.SND_ASYNC | SoundFlags.SND_MEMORY));
+			if (lastPin.IsAllocated)
+				lastPin.Free();
 			return true;
 		}
 
