@@ -49,10 +49,10 @@ namespace IxroRia
 		{
 			GCHandle lastPin = soundPin;
 			soundPin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-			sndPlaySound(buffer,(SoundFlags)(SoundFlags.SND_ASYNC | SoundFlags.SND_MEMORY));
+			bool ret = sndPlaySound(buffer,(SoundFlags)(SoundFlags.SND_ASYNC | SoundFlags.SND_MEMORY));
 			if (lastPin.IsAllocated)
 				lastPin.Free();
-			return true;
+			return ret;
 		}
 
 		public static System.Guid NewGuid()
