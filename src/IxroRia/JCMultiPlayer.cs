@@ -157,7 +157,12 @@ namespace IxroRia
                 }
 
                 myNetHelper = new NetHelper(this, false, null);
-                return (myNetHelper.Start(MPCurrentSession.HostPort, 0));
+                if (!myNetHelper.Start(MPCurrentSession.HostPort, 0))
+                {
+                    ShutDown();
+                    return false;
+                }
+                return true;
             }
             else
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using IxroRia;
 using Xunit;
@@ -101,6 +102,27 @@ namespace WelvaLio.Tests
 			{
 				visitor.ShutDown();
 				host.ShutDown();
+			}
+		}
+
+		[Fact]
+		public void AHostWhoseOwnNetworkHelperCannotStartListensNoMore()
+		{
+			JCMultiPlayer host = new JCMultiPlayer(delegate { }, "{6B7AB1CC-B356-44C8-BF4B-CE1C7C8B2C2E}");
+			host.MPCurrentSession.HostIPs = new IPAddress[] { IPAddress.Loopback };
+			using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+			{
+				taken.ExclusiveAddressUse = true; // the port is in use by another program
+				taken.Bind(new IPEndPoint(IPAddress.Loopback, GFConsts.MasterPort));
+				try
+				{
+					Assert.False(host.StartServer(delegate { }));
+					Assert.Throws<SocketException>(() => new TcpClient().Connect(IPAddress.Loopback, GFConsts.MasterPort));
+				}
+				finally
+				{
+					host.ShutDown();
+				}
 			}
 		}
 	}
