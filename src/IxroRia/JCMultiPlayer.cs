@@ -328,6 +328,7 @@ namespace IxroRia
 
             if (MPCurrentSession.HostIPs == null)
             {
+                MPCurrentSession = new MPSession(true);
                 retVal += "Host has given no IP address";
                 return retVal;
             }

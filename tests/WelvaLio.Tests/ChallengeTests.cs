@@ -43,6 +43,11 @@ namespace WelvaLio.Tests
 			{
 				Assert.True(host.StartServer(delegate(ListCommands c, MPSession s) { if (c == ListCommands.Add) listed.Add(s.SessionName); }));
 
+				// a session without addresses is refused and leaves the visitor its own session
+				MPSession none = new MPSession(false);
+				Assert.NotEqual("", visitor.Connect(none, "Visitor"));
+				Assert.NotSame(none, visitor.MPCurrentSession);
+
 				// the session as the web lobby hands it over
 				MPSession session = new MPSession(false);
 				session.HostIPs = loop;
