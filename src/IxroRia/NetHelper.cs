@@ -195,7 +195,10 @@ namespace IxroRia
 				MPTelegram Telegram = null;
 				while (this.OutTelegramQue!= null && this.OutTelegramQue.Count >0) 
 				{
-					Telegram = (MPTelegram) this.OutTelegramQue.Dequeue();
+					lock (OutTelegramQue)
+					{
+						Telegram = (MPTelegram) this.OutTelegramQue.Dequeue();
+					}
 					NetSendUpdateTo(Telegram);
 				}
 				Thread.Sleep(1);
