@@ -331,6 +331,8 @@ namespace IxroRia
         {
             if (mySession.SessionID.Equals(Guid.Empty))
             {
+                // registering failed: the next hosting registers again
+                this.isWebRegistered = false;
                 return "";
             }
             String returnVal = "<ERR>";

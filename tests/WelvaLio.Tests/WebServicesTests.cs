@@ -14,7 +14,7 @@ using Xunit;
 namespace WelvaLio.Tests
 {
     /// <summary>
-    /// Jobs 8, 11, 12 and 14 through the game's own code against the running web-services stand-in
+    /// Jobs 8, 11, 12, 14 and the web lobby of 15 through the game's own code against the running web-services stand-in
     /// (stubs/webservices/server.py), reached as a proxy at WELVALIO_SERVICES (default
     /// http://127.0.0.1:8099), set for these tests only.
     /// </summary>
@@ -170,6 +170,24 @@ namespace WelvaLio.Tests
             string[] updates = Directory.GetFiles(dir, "*.CAB");
             Assert.Single(updates);
             Assert.True(new FileInfo(updates[0]).Length > 0);
+        }
+
+        [Fact]
+        public void AHostingAfterAFailedLobbyRegistrationIsPublished()
+        {
+            MPSession session = new MPSession(false);
+            session.HostIPs = new IPAddress[] { IPAddress.Loopback };
+            session.SessionName = "Anna";
+            LobbyHelper lobby = new LobbyHelper(session, "{6B7AB1CC-B356-44C8-BF4B-CE1C7C8B2C2E}");
+            IWebProxy services = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1"); // the lobby cannot be reached
+            Assert.StartsWith("<ERR>", lobby.RegisterMPWebSession());
+            lobby.StopServer();
+
+            WebRequest.DefaultWebProxy = services;
+            lobby.RegisterMPWebSession();
+            Assert.NotEqual(Guid.Empty, session.SessionID);
+            lobby.StopServer();
         }
 
         [Fact]
