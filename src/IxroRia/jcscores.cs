@@ -515,7 +515,7 @@ namespace IxroRia
 
                 //Calculate rank
                 int Rank = i;
-                while (Rank > 1)
+                while (Rank > 0)
                 {
                     try
                     {
