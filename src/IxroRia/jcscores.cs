@@ -539,10 +539,12 @@ namespace IxroRia
                     {
                         if (Scores[i].PUID.Length > 0 && PlayerRecord.PUID.ToUpper() == Scores[i].PUID.ToUpper())
                         {
+                            Bi.Dispose();
                             Bi = new SolidBrush(Color.Green);
                         }
                         if (Scores[i].SessionGUID.Length > 0 && PlayerRecord.SessionGUID.ToUpper() == Scores[i].SessionGUID.ToUpper())
                         {
+                            Bi.Dispose();
                             Bi = new SolidBrush(Color.Red);
                         }
                         int YDelta = TopOffset + LineHeight + (LineHeight * 2) * DPIFactor + i * (LineHeight * DPIFactor);
@@ -590,6 +592,7 @@ namespace IxroRia
                 Grafix.DrawLine(new Pen(Color.Black), 2 * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * DPIFactor * LineHeight,
                     ctrlDlg.Width * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * LineHeight * DPIFactor);
             }
+            Grafix.Dispose();
 
             return true;
         }
