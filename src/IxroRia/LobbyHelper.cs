@@ -161,7 +161,6 @@ namespace IxroRia
             if (this.bCastThreadEnd)
             {
                 this.MPSessionListBox = pOnListAdd;
-                this.bCastThreadEnd = false;
                 this.SessionHolder = new ArrayList();
 
                 if (doWebScan)
@@ -172,6 +171,7 @@ namespace IxroRia
                 // Create the reciever BroadCast listener instance
                 // tell it to bind to all interfaces (eliminates the "run start server again" deal when you switch networks)
                 this.BCast_udp_reciever = new UdpClient(12977);
+                this.bCastThreadEnd = false;
                 // Recieve packets on a different thread
                 this.thread_receiveBC = new Thread(new ThreadStart(this.BCast_Receiving));
                 // And make it happen!
