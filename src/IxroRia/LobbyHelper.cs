@@ -240,7 +240,8 @@ namespace IxroRia
                 {
                     string debugStr = e.Message;
                     // Just stop listening for now, if Exception is on the MultiCastSvr
-                    // The error will happen every time!
+                    // The error will happen every time! A later scan starts again.
+                    bCastThreadEnd = true;
                     break;
                 }
             }
