@@ -144,6 +144,7 @@ namespace IxroRia
             }
             catch
             {
+                return false;
             }
 
             return true;
