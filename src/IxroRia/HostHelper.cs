@@ -171,6 +171,7 @@ namespace IxroRia
 				}
 				catch
 				{
+					TcpSock.Close();
 				}
 			}
 		}
