@@ -155,13 +155,14 @@ namespace IxroRia
 
         public void UpdateProgressValue(object sender, EventArgs e)
         {
-            GFprogressBar.Value = pbVal;
+            GFprogressBar.Value = Math.Min(pbVal, GFprogressBar.Maximum); // without a length the bar fills up to its default maximum
             Application.DoEvents();
         }
 
         public void SetProgressMax(object sender, EventArgs e)
         {
-            GFprogressBar.Maximum = maxVal;
+            if (maxVal >= 0)
+                GFprogressBar.Maximum = maxVal;
             Application.DoEvents();
         }
 
@@ -200,6 +201,7 @@ namespace IxroRia
             // We've got the whole file, close the FileStream and finish up.
             m_fs.Close();
             m_fs = null;
+            m_resp.Close();
             this.Invoke(new EventHandler(AllDone));
         }
 

@@ -52,9 +52,10 @@ namespace IxroRia
             try
             {
                 FileStream FS = new FileStream(this.SettingsPath + "\\" + this.ApplicationName + ".scores", FileMode.Create, FileAccess.Write);
-                StreamWriter SW = new StreamWriter(FS);
-                SW.Write(this);
-                SW.Close();
+                using (StreamWriter SW = new StreamWriter(FS))
+                {
+                    SW.Write(this);
+                }
             }
             catch (System.Exception)
             {
