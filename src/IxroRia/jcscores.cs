@@ -581,6 +581,7 @@ namespace IxroRia
             FontLarge = null;
             FontLargeS.Dispose();
             FontLargeS = null;
+            SB.Dispose();
 
             if (!ShowOffline)
             {
@@ -589,9 +590,14 @@ namespace IxroRia
                 {
                     TTF = 6;
                 }
-                Grafix.DrawString("Last updated at: " + OnlineCacheUpdate, new Font("Tahoma", TTF, FontStyle.Regular), new SolidBrush(Color.Silver), 2, TopOffset + (LineHeight * DPIFactor));
-                Grafix.DrawLine(new Pen(Color.Black), 2 * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * DPIFactor * LineHeight,
-                    ctrlDlg.Width * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * LineHeight * DPIFactor);
+                using (Font FontUpdate = new Font("Tahoma", TTF, FontStyle.Regular))
+                using (SolidBrush SBUpdate = new SolidBrush(Color.Silver))
+                using (Pen PenLine = new Pen(Color.Black))
+                {
+                    Grafix.DrawString("Last updated at: " + OnlineCacheUpdate, FontUpdate, SBUpdate, 2, TopOffset + (LineHeight * DPIFactor));
+                    Grafix.DrawLine(PenLine, 2 * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * DPIFactor * LineHeight,
+                        ctrlDlg.Width * DPIFactor, TopOffset + (LineHeight * 2) * DPIFactor + 7 * LineHeight * DPIFactor);
+                }
             }
             Grafix.Dispose();
 

@@ -133,12 +133,14 @@ namespace WelvaLio
                         this.mGame.LevelData.GameState.Save();
                     }
                     Cursor.Current = Cursors.Default;
+                    dialog.Dispose();
                     dialog = new PJBaseDialog(str);
                     dialog.NoButtonHide();
                     dialog.YesButtonText = "Ok";
                     dialog.Text = "Score Registration...";
                     dialog.ShowDialog();
                 }
+                dialog.Dispose();
             }
             if (this.mGame.LevelData.GameState.ScoreBoard.IsRegistered)
             {
@@ -180,11 +182,13 @@ namespace WelvaLio
                         dialog2.Text = "Use existing?";
                         if (dialog2.ShowDialog() == DialogResult.OK)
                         {
+                            dialog2.Dispose();
                             IxroRia.JCh.StartInstaller(localFile);
                             this.closeApp = true;
                             this.Close();
                             return;
                         }
+                        dialog2.Dispose();
                         flag = false;
                     }
                     if (flag)
@@ -204,6 +208,7 @@ namespace WelvaLio
                         {
                             flag = false;
                         }
+                        dialog2.Dispose();
                     }
                     if (!flag)
                     {
@@ -231,6 +236,7 @@ namespace WelvaLio
                     dialog2.NoButtonHide();
                     dialog2.Text = "Update Check...";
                     dialog2.ShowDialog();
+                    dialog2.Dispose();
                 }
             }
         }

@@ -531,7 +531,9 @@ namespace WelvaLio
             if(x > 0)
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
+                Bitmap oldImage = this.TileSetImages[(int)id];
                 this.TileSetImages[(int)id] = new Bitmap(s);
+                if(oldImage != null) oldImage.Dispose();
                 return true;
             }
             return false;
@@ -551,7 +553,9 @@ namespace WelvaLio
             if(x > 0)
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
+                Bitmap oldImage = this.TileSetImages[(int)id];
                 this.TileSetImages[(int)id] = new Bitmap(s);
+                if(oldImage != null) oldImage.Dispose();
                 return true;
             }
             return false;
@@ -610,8 +614,10 @@ namespace WelvaLio
             {
                 System.Reflection.Assembly myAssembly = this.GetType().Assembly;
                 Stream bmpStream = myAssembly.GetManifestResourceStream("WelvaLio.Pictures." + ResName);
+                Bitmap oldImage = TileSetImages[(int)id];
                 using(Bitmap bmp = new Bitmap( bmpStream ))
                     TileSetImages[(int)id] = new Bitmap( bmp ); // a copy: a bitmap needs its stream open while it lives
+                if(oldImage != null) oldImage.Dispose();
                 bmpStream.Close();
                 return true;
             }

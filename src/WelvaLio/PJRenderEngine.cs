@@ -241,6 +241,7 @@ namespace WelvaLio
 
       try
       {
+        if (this.mySpriteBitmap != null) this.mySpriteBitmap.Dispose();
         this.mySpriteBitmap = new System.Drawing.Bitmap(240, 64, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
         using (Graphics bg = Graphics.FromImage(this.mySpriteBitmap))
         using (Pen framePen = new Pen(Color.Yellow))
@@ -249,6 +250,7 @@ namespace WelvaLio
         this.mySpriteBitmap.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Bmp);
         // it is possible to load a 240x64 non-power of 2 texture
         bmpStream.Position = 0;
+        if (this.mySpriteTexture != null) this.mySpriteTexture.Dispose();
         this.mySpriteTexture = TextureLoader.FromStream(mainDevice, bmpStream);
         bmpStream.Close();
         this.myTextureSize.X = 0;
@@ -256,6 +258,7 @@ namespace WelvaLio
         this.myTextureSize.Width = 240;
         this.myTextureSize.Height = 64;
         // make sure the bitmap object has the same size as the texture object!
+        if (this.mySprite != null) this.mySprite.Dispose();
         this.mySprite = new Sprite(this.mainDevice);
       } 
       catch
@@ -283,6 +286,8 @@ namespace WelvaLio
         }
 
         Stream myStream;
+        if (this.backTexture != null) this.backTexture.Dispose();
+        if (this.mainTexture != null) this.mainTexture.Dispose();
         this.backTexture = TextureLoader.FromStream(mainDevice, System.Reflection.Assembly.GetExecutingAssembly().
           GetManifestResourceStream("WelvaLio.D3D.Meshes.cedfence2.JPG"));
         try

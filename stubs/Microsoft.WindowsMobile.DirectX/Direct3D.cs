@@ -140,7 +140,10 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
         }
     }
 
-    public class BaseTexture { }
+    public class BaseTexture
+    {
+        public void Dispose() { }
+    }
 
     public class Texture : BaseTexture { }
 
@@ -157,6 +160,7 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
     public class Sprite
     {
         public Sprite(Device device) { }
+        public void Dispose() { }
     }
 
     /// <summary>Bytes of a locked vertex buffer.</summary>
