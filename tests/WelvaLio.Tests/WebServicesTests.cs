@@ -170,6 +170,14 @@ namespace WelvaLio.Tests
             string[] updates = Directory.GetFiles(dir, "*.CAB");
             Assert.Single(updates);
             Assert.True(new FileInfo(updates[0]).Length > 0);
+
+            // with the service out of reach the check tells it failed, not that there is no update
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+            string told = null;
+            using (PJAboutDialog about = new PJAboutDialog(game, ""))
+            using (GameWindow.Answer<PJBaseDialog>(dlg => { told = dlg.Question; dlg.Close(); }))
+                Call(about, "NoButton_Click");
+            Assert.StartsWith("The update check failed", told);
         }
 
         [Fact]
