@@ -130,5 +130,30 @@ namespace WelvaLio.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void ALanScanWhosePortWasTakenStartsOnceItIsFree()
+		{
+			JCMultiPlayer visitor = new JCMultiPlayer(delegate { }, "{6B7AB1CC-B356-44C8-BF4B-CE1C7C8B2C2E}");
+			using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+			{
+				taken.ExclusiveAddressUse = true; // the broadcast port is in use by another program
+				taken.Bind(new IPEndPoint(IPAddress.Any, 12977));
+				Assert.Throws<SocketException>(() => visitor.Lobby.ScanForBroadcast(delegate { }, false));
+			}
+			try
+			{
+				visitor.Lobby.ScanForBroadcast(delegate { }, false);
+				using (Socket other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+				{
+					other.ExclusiveAddressUse = true;
+					Assert.Throws<SocketException>(() => other.Bind(new IPEndPoint(IPAddress.Any, 12977)));
+				}
+			}
+			finally
+			{
+				visitor.Lobby.StopListen();
+			}
+		}
 	}
 }
