@@ -112,6 +112,20 @@ namespace WelvaLio.Tests
                 frm.Press(Keys.D5);
                 Assert.Equal(62, frm.TheGame.LevelData.GameState.StonesLeft);
                 Assert.Equal(0, frm.TheGame.LevelData.GetTileNr(0, 1));
+
+                // from an empty column of a view taller than wide, down finds a stone five rows on
+                PJLevelData ld = frm.TheGame.LevelData;
+                for (int y = 0; y < 8; y++)
+                    for (int x = 0; x < 8; x++)
+                        GameWindow.Put(ld, x, y, x == 0 && y == 0 ? 20 : x == 0 && y == 7 ? 23 : x == 1 && y < 2 ? 11 : x == 2 && y > 4 && y < 7 ? 22 : 0);
+                frm.Press(Keys.Right);
+                frm.Press(Keys.Return);
+                frm.Press(Keys.Up);
+                frm.Press(Keys.D5);
+                Assert.Equal(3, ld.LevelSizeX);
+                frm.Press(Keys.Down);
+                frm.Press(Keys.Return);
+                Assert.True(ld.GetTile(2, 5).isSelected);
             }
         }
 

@@ -110,6 +110,14 @@ namespace WelvaLio.Tests
             Select(game, 0, 2);
             Assert.Equal(0, game.LevelData.GetTileNr(2, 2));
             Assert.Equal(100 - 5 * points, Score(game));
+
+            // once the stones left stand in the top row only, the shown layout is that one row
+            for (int y = 0; y < 8; y++)
+                for (int x = 0; x < 8; x++)
+                    Put(game, x, y, y == 0 && x < 2 ? 11 : y == 0 && x > 5 ? 1 : 0);
+            Select(game, 0, 0);
+            Select(game, 1, 0);
+            Assert.Equal(1, game.LevelData.LevelSizeY);
         }
 
         [Fact]
