@@ -532,7 +532,9 @@ namespace WelvaLio
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
                 Bitmap oldImage = this.TileSetImages[(int)id];
-                this.TileSetImages[(int)id] = new Bitmap(s);
+                using(FileStream picture = File.OpenRead(s))
+                using(Bitmap fromFile = new Bitmap(picture))
+                    this.TileSetImages[(int)id] = new Bitmap(fromFile); // a copy: a bitmap needs its stream open while it lives
                 if(oldImage != null) oldImage.Dispose();
                 return true;
             }
@@ -554,7 +556,9 @@ namespace WelvaLio
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
                 Bitmap oldImage = this.TileSetImages[(int)id];
-                this.TileSetImages[(int)id] = new Bitmap(s);
+                using(FileStream picture = File.OpenRead(s))
+                using(Bitmap fromFile = new Bitmap(picture))
+                    this.TileSetImages[(int)id] = new Bitmap(fromFile); // a copy: a bitmap needs its stream open while it lives
                 if(oldImage != null) oldImage.Dispose();
                 return true;
             }

@@ -201,6 +201,26 @@ namespace WelvaLio.Tests
         }
 
         [Fact]
+        public void AnOwnBackgroundIsFoundInAHiddenFolderOfTheDocuments()
+        {
+            string pictures = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".own pictures");
+            Directory.CreateDirectory(pictures);
+            try
+            {
+                using (System.Drawing.Bitmap own = new System.Drawing.Bitmap(3, 5))
+                    own.Save(Path.Combine(pictures, "beach BACKPIC.png"), System.Drawing.Imaging.ImageFormat.Png);
+                PJGame game = new PJGame(new Form(), DeviceTypes.CEP_POCKETPC, 0, 0, 0, 0, dir, dir, 1);
+                game.LevelData.GameDefaults.MyPicBackground = true;
+                game.StartGame();
+                Assert.Equal(new System.Drawing.Size(3, 5), game.LevelData.GetImageData(ImageIDs.BACKPIC).Size);
+            }
+            finally
+            {
+                Directory.Delete(pictures, true);
+            }
+        }
+
+        [Fact]
         public void StateSavesAndLoadsAndABrokenFileFallsBackToTheStartScreen()
         {
             PJGame game = Deal(DeviceTypes.CEP_POCKETPC);
