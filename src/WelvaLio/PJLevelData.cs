@@ -531,11 +531,8 @@ namespace WelvaLio
             if(x > 0)
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
-                Bitmap oldImage = this.TileSetImages[(int)id];
                 using(FileStream picture = File.OpenRead(s))
-                using(Bitmap fromFile = new Bitmap(picture))
-                    this.TileSetImages[(int)id] = new Bitmap(fromFile); // a copy: a bitmap needs its stream open while it lives
-                if(oldImage != null) oldImage.Dispose();
+                    SetImageFromStream(id, picture);
                 return true;
             }
             return false;
@@ -555,11 +552,8 @@ namespace WelvaLio
             if(x > 0)
             {
                 string s = (string)myPicPathes[JCh.Rnd.Next(x)];
-                Bitmap oldImage = this.TileSetImages[(int)id];
                 using(FileStream picture = File.OpenRead(s))
-                using(Bitmap fromFile = new Bitmap(picture))
-                    this.TileSetImages[(int)id] = new Bitmap(fromFile); // a copy: a bitmap needs its stream open while it lives
-                if(oldImage != null) oldImage.Dispose();
+                    SetImageFromStream(id, picture);
                 return true;
             }
             return false;
@@ -618,10 +612,7 @@ namespace WelvaLio
             {
                 System.Reflection.Assembly myAssembly = this.GetType().Assembly;
                 Stream bmpStream = myAssembly.GetManifestResourceStream("WelvaLio.Pictures." + ResName);
-                Bitmap oldImage = TileSetImages[(int)id];
-                using(Bitmap bmp = new Bitmap( bmpStream ))
-                    TileSetImages[(int)id] = new Bitmap( bmp ); // a copy: a bitmap needs its stream open while it lives
-                if(oldImage != null) oldImage.Dispose();
+                SetImageFromStream(id, bmpStream);
                 bmpStream.Close();
                 return true;
             }
@@ -630,6 +621,18 @@ namespace WelvaLio
                 string s = exception.Message;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Puts a copy of the picture into slot id (a bitmap needs its stream open while it lives)
+        /// and frees the picture it replaces.
+        /// </summary>
+        private void SetImageFromStream(ImageIDs id, Stream picture)
+        {
+            Bitmap oldImage = TileSetImages[(int)id];
+            using(Bitmap fromStream = new Bitmap(picture))
+                TileSetImages[(int)id] = new Bitmap(fromStream);
+            if(oldImage != null) oldImage.Dispose();
         }
 
         public Bitmap GetImageData(ImageIDs imgID)
