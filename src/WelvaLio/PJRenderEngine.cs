@@ -470,7 +470,7 @@ namespace WelvaLio
       if (this.EngineDefaults.FastStones)
       {
         // Set the textures
-        this.mainDevice.TextureState[0].ColorArgument1 = TextureArgument.Texture;
+        this.mainDevice.TextureState[0].ColorArgument1 = TextureArgument.TextureColor;
         if (hasLights)
         {
           this.mainDevice.TextureState[0].ColorOperation = TextureOperation.Modulate;

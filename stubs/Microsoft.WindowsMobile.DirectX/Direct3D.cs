@@ -17,7 +17,7 @@ namespace Microsoft.WindowsMobile.DirectX.Direct3D
     public enum Cull { None = 1, Clockwise = 2, CounterClockwise = 3 }
     public enum LightType { Point = 1, Spot = 2, Directional = 3 }
     [Flags] public enum ClearFlags { Target = 1, ZBuffer = 2 }
-    public enum TextureArgument { Diffuse = 0, Texture = 2 }
+    public enum TextureArgument { Diffuse = 0, TextureColor = 2 }
     public enum TextureOperation { Disable = 1, SelectArg1 = 2, Modulate = 4 }
     public enum PrimitiveType { TriangleList = 4 }
     public enum Usage { None = 0, WriteOnly = 8 }
