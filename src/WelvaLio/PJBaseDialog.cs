@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using IxroRia;
 
-using View=Microsoft.WindowsCE.Forms.InputPanel; 
 
 namespace WelvaLio
 {
