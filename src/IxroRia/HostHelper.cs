@@ -17,7 +17,7 @@ namespace IxroRia
 		Socket TcpSock;
 		//---------------------------------------------
 		private IPAddress myIP;
-		private int myPort = 12978;
+		private int myPort = GFConsts.MasterPort;
 
 		private byte connectId = 1;
 		private JCMultiPlayer myMP;
@@ -105,7 +105,7 @@ namespace IxroRia
 					string[] Parameter = sRet.Split(':');
 					if(Parameter.Length >= 3)
 					{
-						if(Parameter[0].Equals("PJV410"))
+						if(Parameter[0].Equals(GFConsts.handshake_string))
 						{
                             if (Parameter[1].Equals("1"))
                             {

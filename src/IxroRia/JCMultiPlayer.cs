@@ -365,7 +365,7 @@ namespace IxroRia
                             webOrPc = ":1:";
                         }
 
-                        LowerTcp.SendString(socket, "PJV410" + webOrPc + PlayerName);
+                        LowerTcp.SendString(socket, GFConsts.handshake_string + webOrPc + PlayerName);
 
                         // Read back the response...
                         iTMP = LowerTcp.ReadString(socket, 1000);

@@ -441,7 +441,7 @@ namespace IxroRia
 									switch (TType2.ToString())
 									{
 										case "IxroRia.DeviceTypes":
-											for (int i=1;i<9;i++)
+											for (int i=1;i<(int)DeviceTypes.MAX;i++)
 											{
 												if (TT.ToString() == CStr((DeviceTypes)i))
 												{

@@ -59,7 +59,7 @@ namespace IxroRia
 
             // Consruct Multicast Members
             this.BCast_udp_sender = new System.Net.Sockets.UdpClient();
-            this.remoteep_MCastSvr = new System.Net.IPEndPoint(IPAddress.Broadcast, 12977);
+            this.remoteep_MCastSvr = new System.Net.IPEndPoint(IPAddress.Broadcast, GFConsts.BroadCastPort);
             this.isHost = true;
 
             return true;
@@ -171,7 +171,7 @@ namespace IxroRia
 
                 // Create the reciever BroadCast listener instance
                 // tell it to bind to all interfaces (eliminates the "run start server again" deal when you switch networks)
-                this.BCast_udp_reciever = new UdpClient(12977);
+                this.BCast_udp_reciever = new UdpClient(GFConsts.BroadCastPort);
                 this.bCastThreadEnd = false;
                 // Recieve packets on a different thread
                 this.thread_receiveBC = new Thread(new ThreadStart(this.BCast_Receiving));

@@ -38,16 +38,16 @@ namespace IxroRia
 		/// <returns></returns>
 		public static bool ByteToSession(Byte[] b,MPSession pSession)
 		{
-			if(b == null || b.Length < ("PJV410".Length+2) || pSession == null)
+			if(b == null || b.Length < (GFConsts.handshake_string.Length+2) || pSession == null)
 				return false;
 
 			int i = 0,l = 0;
-			string pv = Encoding.ASCII.GetString(b,i,"PJV410".Length);
+			string pv = Encoding.ASCII.GetString(b,i,GFConsts.handshake_string.Length);
 
-			if(!"PJV410".Equals(pv))
+			if(!GFConsts.handshake_string.Equals(pv))
 				return false;
 			else
-				i+="PJV410".Length;
+				i+=GFConsts.handshake_string.Length;
 
 
 			if(!HasBytes(b,i,8))
@@ -122,7 +122,7 @@ namespace IxroRia
 				return 0;
 
 			Int32 index = 0;
-			byte[] pva = Encoding.ASCII.GetBytes("PJV410");
+			byte[] pva = Encoding.ASCII.GetBytes(GFConsts.handshake_string);
 			AddBytes(b,pva,ref index); //Enter Project-Version
 
 			b[index] = (byte)TelegramTypes.SessionDefinition;
@@ -173,9 +173,9 @@ namespace IxroRia
 
 			lock(Telegram)
 			{
-				if(Telegram == null || b == null || (byte)Telegram.TelegramType == 0)
+				if(Telegram == null || b == null || Telegram.TelegramType == TelegramTypes.none)
 					return 0;
-				byte[] pva = Encoding.ASCII.GetBytes("PJV410");
+				byte[] pva = Encoding.ASCII.GetBytes(GFConsts.handshake_string);
 				AddBytes(b,pva,ref index); //Enter Project-Version
 	
 				b[index] = (byte)Telegram.TelegramType; index ++;
@@ -285,16 +285,16 @@ namespace IxroRia
 		/// </summary>
 		public static bool ByteToTelegram(Byte[] b,ref MPTelegram Telegram)
 		{
-			if(b == null || b.Length < ("PJV410".Length+2) || Telegram == null)
+			if(b == null || b.Length < (GFConsts.handshake_string.Length+2) || Telegram == null)
 				return false;
 
 			int i = 0,l = 0;
-			string pv = Encoding.ASCII.GetString(b,i,"PJV410".Length);
+			string pv = Encoding.ASCII.GetString(b,i,GFConsts.handshake_string.Length);
 
-			if(!"PJV410".Equals(pv))
+			if(!GFConsts.handshake_string.Equals(pv))
 				return false;
 			else
-				i+="PJV410".Length;
+				i+=GFConsts.handshake_string.Length;
 
 			bool isOK = true;
 

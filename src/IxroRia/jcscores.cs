@@ -108,20 +108,20 @@ namespace IxroRia
             {
                 case DeviceTypes.CEP_DESKTOPPC:
                 case DeviceTypes.CEP_DESKTOPPC3D:
-                    this.PlatformGUID = "{A0E8EE25-D5E3-4e2a-86EC-7E1ACF1EDEF9}";
+                    this.PlatformGUID = GFConsts.DEV_DESKTOPPC;
                     break;
                 case DeviceTypes.CEP_POCKETPC:
                 case DeviceTypes.CEP_POCKETPC03:
                 case DeviceTypes.CEP_POCKETPC05:
                 case DeviceTypes.CEP_POCKETPC053D:
-                    this.PlatformGUID = "{A7F6D962-E273-4109-9832-618897B41C24}";
+                    this.PlatformGUID = GFConsts.DEV_POCKETPC;
                     break;
                 case DeviceTypes.CEP_SMARTPHONEV1:
                 case DeviceTypes.CEP_SMARTPHONEV2:
-                    this.PlatformGUID = "{910407D4-5B0B-40a5-ABE3-6B7EE9755F2D}";
+                    this.PlatformGUID = GFConsts.DEV_SMARTPHONE;
                     break;
                 default:
-                    this.PlatformGUID = "{2BAF8643-5859-4b60-8AF1-BD4604E23855}"; //Unknown-Really not here
+                    this.PlatformGUID = GFConsts.DEV_OEM; //Unknown-Really not here
                     break;
             }
             // get online scores

@@ -43,7 +43,7 @@ namespace WelvaLio
 			this.LevelData = new PJLevelData(devType,AppPath,UserPath);
 			this.RenderEngine.InitEngine(owner,AppPath,LevelData,topMargin,bottomMargin,leftMargin,rightMargin,DPIFactor);
 
-			this.MPData = new JCMultiPlayer(new delegateOnMPChange(OnMPEvents),"{6B7AB1CC-B356-44C8-BF4B-CE1C7C8B2C2E}");
+			this.MPData = new JCMultiPlayer(new delegateOnMPChange(OnMPEvents),Const.GUID_GAME);
 		} // public PJGame
 
 		/* === 2D & Sound === */

@@ -42,8 +42,8 @@ namespace WelvaLio
         public PJLevelData(DeviceTypes DeviceType, string AppPath, string UserPath)
         {
             this.GameDefaults = new PJGameDefaults(DeviceType, AppPath, UserPath);
-            this.TileSetImages = new Bitmap[4];
-            TileSetSounds = new TileSetSounds[12];
+            this.TileSetImages = new Bitmap[(int)ImageIDs.MAX];
+            TileSetSounds = new TileSetSounds[(int)SoundIDs.MAX];
             this.GameState = new PJGameState(AppPath, UserPath, DeviceType);
             if(!Load(""))
                 this.GameState.SetDefaults(DeviceType);
@@ -193,8 +193,8 @@ namespace WelvaLio
                 // this is the internal default
                 this.GameDefaults.DEFLevelFile = new TileSetNames("Default", 0, GameDefaults.SettingsPath, "");
                 this.MAXROUNDS = 1;
-                tsLevelData.PicIDs = new long[4];
-                tsLevelData.SndIDs = new long[12];
+                tsLevelData.PicIDs = new long[(int)ImageIDs.MAX];
+                tsLevelData.SndIDs = new long[(int)SoundIDs.MAX];
                 this.BackPic = 0;
                 tsLevelData.Name = "Internal Default TileSet";
                 tsLevelData.TBMs = null;

@@ -12,8 +12,8 @@ namespace WelvaLio
         {
             LevelDefinitions level = new LevelDefinitions();
             level.LevelName = "Default";
-            level.PicIDs = new long[4];
-            level.SndIDs = new long[12];
+            level.PicIDs = new long[(int)ImageIDs.MAX];
+            level.SndIDs = new long[(int)SoundIDs.MAX];
             level.LevelRows = new string[] { "111111" };
             tsLevelData.Levels = new LevelDefinitions[] { level };
         }

@@ -293,7 +293,7 @@ namespace WelvaLio
         try
         {
           myStream = new MemoryStream();
-          LevelData.TileSetImages[0].Save(myStream, System.Drawing.Imaging.ImageFormat.Bmp);
+          LevelData.TileSetImages[(int)ImageIDs.TILEPIC].Save(myStream, System.Drawing.Imaging.ImageFormat.Bmp);
           myStream.Position = 0;
           this.mainTexture = TextureLoader.FromStream(mainDevice, myStream);
         }
@@ -312,10 +312,10 @@ namespace WelvaLio
         switch (specialLevel)
         {
           case 1:
-            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[0], -1);
+            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[(int)ImageIDs.TILEPIC], -1);
             break;
           default:
-            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "Tile16ppc.x", LevelData.TileSetImages[0], -1);
+            this.MasterTile.Create(this.mainDevice, PJMeshTypes.Tile, "Tile16ppc.x", LevelData.TileSetImages[(int)ImageIDs.TILEPIC], -1);
             break;
         }
       }
@@ -323,7 +323,7 @@ namespace WelvaLio
       this.MasterSphere = new PJMesh();
 
       // Create the Sphere
-      this.MasterSphere.Create(this.mainDevice, PJMeshTypes.ScoreBall, 2, LevelData.TileSetImages[0], 10);
+      this.MasterSphere.Create(this.mainDevice, PJMeshTypes.ScoreBall, 2, LevelData.TileSetImages[(int)ImageIDs.TILEPIC], 10);
 
 
       // Create each "stone"
@@ -352,7 +352,7 @@ namespace WelvaLio
       this.MyTile[TileNo].y = sizey * (LevelData.GameState.LayoutY / 2) - ((sizey * (int)(TileNo / LevelData.GameState.LayoutX)) + 27);
       this.MyTile[TileNo].StoneNr = LevelData.currentTileSet[TileNo].StoneNr;
       if (!this.EngineDefaults.FastStones)
-        this.MyTile[TileNo].Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[0],
+        this.MyTile[TileNo].Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[(int)ImageIDs.TILEPIC],
           LevelData.currentTileSet[TileNo].StoneNr, this.MasterTile);
     }
 
