@@ -26,7 +26,7 @@ namespace IxroRia {
       return JCh.Serialize(this);
     }
 
-    public new long Score {
+    public long Score {
       get {
         return mScore;
       }

@@ -49,7 +49,7 @@ namespace IxroRia
 		{
 			GCHandle lastPin = soundPin;
 			soundPin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-			bool ret = sndPlaySound(buffer,(SoundFlags)(SoundFlags.SND_ASYNC | SoundFlags.SND_MEMORY));
+			bool ret = sndPlaySound(buffer,SoundFlags.SND_ASYNC | SoundFlags.SND_MEMORY);
 			if (lastPin.IsAllocated)
 				lastPin.Free();
 			return ret;
@@ -154,7 +154,7 @@ namespace IxroRia
 						{
 							if (a1.GetValue(i) == null)
 								continue;
-							T = Type2.Name.ToString();
+							T = Type2.Name;
 							T = T.Substring(0, T.Length-2);
 							string T2 = a1.GetValue(i).ToString(); 
 							string Tbefore = "<" + T + ">";
@@ -279,7 +279,7 @@ namespace IxroRia
 
 				if (reader.NodeType == XmlNodeType.Element)
 				{
-					if (reader.Name == thetype.Name.ToString())
+					if (reader.Name == thetype.Name)
 						continue;
 
 					if (reader.IsEmptyElement==false)

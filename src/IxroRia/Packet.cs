@@ -335,7 +335,7 @@ namespace IxroRia
 							return false;
 						((MPScoreUpdate)Telegram.Body).NumPlayers = num;
 						((MPScoreUpdate)Telegram.Body).Score = new Int64[num];
-						for(int j = 0;j < (Int32)num;j++)
+						for(int j = 0;j < num;j++)
 						{
 							int ll;
 							ll = b[i] * 65536;
@@ -344,7 +344,7 @@ namespace IxroRia
 							i++;
 							ll += b[i];
 							i++;
-							((MPScoreUpdate)Telegram.Body).Score[j] = (Int64)ll;
+							((MPScoreUpdate)Telegram.Body).Score[j] = ll;
 						}
 						break;
 					case TelegramTypes.PlayerInfo:
@@ -354,9 +354,9 @@ namespace IxroRia
                         byte num1 = b[i]; i++;
 						((MPPlayersInfo)Telegram.Body).NumPlayers = num1;
 						((MPPlayersInfo)Telegram.Body).Player =
-							new  MPPlayerInfo[(Int32)num1];
+							new  MPPlayerInfo[num1];
 
-						for(Int32 j = 0;j < (Int32)num1;j++)
+						for(Int32 j = 0;j < num1;j++)
 						{
 							((MPPlayersInfo)Telegram.Body).Player[j] = new MPPlayerInfo();
 							if(!HasBytes(b,i,6))

@@ -291,7 +291,7 @@ namespace WelvaLio
 		private void allOptionsToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
 			PJOptionsDialog  OpDlg = new PJOptionsDialog(TheGame.LevelData.GameDefaults, TheGame.LevelData.GameState.TITSHOW, TheGame.RenderEngine, TheGame.LevelData.GameState.ScoreBoard);
-			DialogResult Resu = (DialogResult)OpDlg.ShowDialog();
+			DialogResult Resu = OpDlg.ShowDialog();
 			
 			switch(Resu)
 			{
@@ -367,8 +367,8 @@ namespace WelvaLio
 			if(TheGame == null || TheGame.LevelData.GameState.TITSHOW != GameStatusFlags.GAMERUNS)
 				return;
 
-			float	X = (float)(LastMouseX - e.X);
-			float	Y = (float)(LastMouseY - e.Y);
+			float	X = LastMouseX - e.X;
+			float	Y = LastMouseY - e.Y;
 
 			if(e.Button == System.Windows.Forms.MouseButtons.Right)
 			{

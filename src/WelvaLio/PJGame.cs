@@ -659,7 +659,7 @@ namespace WelvaLio
 								if ((i!=X2) || (j!=Y2))
 								{
 									LevelData.GetTile(i,j).Blink(i + LevelData.sx1,j + LevelData.sy1, 0, LevelData.GameDefaults.DefPoints);
-									LevelData.GameState.Player[WhatPlayer].ScoreRecord.Score += (long) LevelData.GameDefaults.DefPoints;
+									LevelData.GameState.Player[WhatPlayer].ScoreRecord.Score += LevelData.GameDefaults.DefPoints;
 								}
 							}
 							if((i > (xx-1)) || (i<0)) break;
@@ -671,7 +671,7 @@ namespace WelvaLio
 							if ((i!=X2) || (j!=Y2))
 							{
 								LevelData.GetTile(i,j).Blink(i + LevelData.sx1,j + LevelData.sy1, 0, LevelData.GameDefaults.DefPoints);
-								LevelData.GameState.Player[WhatPlayer].ScoreRecord.Score += (long) LevelData.GameDefaults.DefPoints;
+								LevelData.GameState.Player[WhatPlayer].ScoreRecord.Score += LevelData.GameDefaults.DefPoints;
 							}
 						}
 						if((j > (yy-1)) || (j< 0)) break;
@@ -724,7 +724,7 @@ namespace WelvaLio
 			i = 0;
 			do {
 				gKeyX--;
-				if( gKeyX < 0 ) gKeyX = (int) (cx-1);
+				if( gKeyX < 0 ) gKeyX = cx-1;
 				i++;
 			} while( (i<cx) && (LevelData.GetTileNr(gKeyX,gKeyY)==0) );
 
@@ -736,10 +736,10 @@ namespace WelvaLio
 			{
 				i = 0;
 				gKeyX--;
-				if( gKeyX < 0 ) gKeyX = (int) (cx-1);
+				if( gKeyX < 0 ) gKeyX = cx-1;
 				do {
 					gKeyX--;
-					if( gKeyX < 0 ) gKeyX = (int) (cx-1);
+					if( gKeyX < 0 ) gKeyX = cx-1;
 					i++;
 					if (LevelData.GetTileNr(gKeyX,gKeyY)==0)
 					{
@@ -747,11 +747,11 @@ namespace WelvaLio
 						do
 						{
 							j++;
-							LcX = (int) (gKeyY + j);
-							if (LcX >= cy) LcX = (int)(0);
+							LcX = gKeyY + j;
+							if (LcX >= cy) LcX = 0;
 							if (LevelData.GetTileNr(gKeyX,LcX)>0 ) break;
-							LcX = (int) (gKeyY - j);
-							if (LcX < 0) LcX = (int)(cy-1);
+							LcX = gKeyY - j;
+							if (LcX < 0) LcX = cy-1;
 						} while ((LevelData.GetTileNr(gKeyX,LcX)<=0)&&(j<cy));
 						if ( j< cy )
 						{
@@ -768,8 +768,8 @@ namespace WelvaLio
 			AnimDirections Dir = CalcDirection(tKeyX,tKeyY,gKeyX,gKeyY);
 			MarkStone(true, Dir, LevelData.GameState.chalwer);
 			RenderEngine.PlaySound(SoundIDs.HOVER,gKeyX,gKeyY,0);
-			RenderEngine.SetDistanceAbs((int) ((gKeyX - (int)(LevelData.LevelSizeX/2)) * 20),
-				(int) ((gKeyY - (int)(LevelData.LevelSizeY/2)) * -20),0.0f);
+			RenderEngine.SetDistanceAbs((gKeyX - LevelData.LevelSizeX/2) * 20,
+				(gKeyY - LevelData.LevelSizeY/2) * -20,0.0f);
 			return true;
 		} // public bool KeyLeft()
 
@@ -843,8 +843,8 @@ namespace WelvaLio
 			AnimDirections Dir = CalcDirection(tKeyX,tKeyY,gKeyX,gKeyY);
 			MarkStone(true, Dir, LevelData.GameState.chalwer);
 			RenderEngine.PlaySound(SoundIDs.HOVER,gKeyX,gKeyY,0);
-			RenderEngine.SetDistanceAbs((int) ((gKeyX - (int)(LevelData.LevelSizeX/2)) * 20),
-										(int) ((gKeyY - (int)(LevelData.LevelSizeY/2)) * -20),0.0f);
+			RenderEngine.SetDistanceAbs((gKeyX - LevelData.LevelSizeX/2) * 20,
+										(gKeyY - LevelData.LevelSizeY/2) * -20,0.0f);
 			return true;
 		} // public bool KeyRight()
 
@@ -913,8 +913,8 @@ namespace WelvaLio
 			
 			MarkStone(true, Dir, LevelData.GameState.chalwer);
 			RenderEngine.PlaySound(SoundIDs.HOVER,gKeyX,gKeyY,0);
-			RenderEngine.SetDistanceAbs((int) ((gKeyX - (int)(LevelData.LevelSizeX/2)) * 20),
-										(int) ((gKeyY - (int)(LevelData.LevelSizeY/2)) * -20),0.0f);
+			RenderEngine.SetDistanceAbs((gKeyX - LevelData.LevelSizeX/2) * 20,
+										(gKeyY - LevelData.LevelSizeY/2) * -20,0.0f);
 			return true;
 		} // public bool KeyDown()
 
@@ -934,7 +934,7 @@ namespace WelvaLio
 			do
 			{
 				gKeyY--;
-				if ( gKeyY < 0 ) gKeyY = (int)(m_YSTR-1);
+				if ( gKeyY < 0 ) gKeyY = m_YSTR-1;
 				cnt++;
 			} while((cnt < m_YSTR) && (LevelData.GetTileNr(gKeyX,gKeyY) == 0));
 
@@ -946,10 +946,10 @@ namespace WelvaLio
 			{
 				cnt = 0;
 				gKeyY--;
-				if ( gKeyY < 0 ) gKeyY = (int)(m_YSTR-1);
+				if ( gKeyY < 0 ) gKeyY = m_YSTR-1;
 				do {
 					gKeyY--;
-					if (gKeyY < 0 ) gKeyY = (int)(m_YSTR-1);
+					if (gKeyY < 0 ) gKeyY = m_YSTR-1;
 					cnt++;
 					if (LevelData.GetTileNr(gKeyX,gKeyY) == 0 )
 					{
@@ -980,8 +980,8 @@ namespace WelvaLio
 			
 			MarkStone(true, Dir, LevelData.GameState.chalwer);
 			RenderEngine.PlaySound(SoundIDs.HOVER,gKeyX,gKeyY,0);
-			RenderEngine.SetDistanceAbs((int) ((gKeyX - (int)(LevelData.LevelSizeX/2)) * 20),
-										(int) ((gKeyY - (int)(LevelData.LevelSizeY/2)) * -20),0.0f);
+			RenderEngine.SetDistanceAbs((gKeyX - LevelData.LevelSizeX/2) * 20,
+										(gKeyY - LevelData.LevelSizeY/2) * -20,0.0f);
 			return true;
 		} // public bool KeyUp()
 
@@ -1198,7 +1198,7 @@ namespace WelvaLio
 					rc = CheckLogic(this.XX1,this.YY1,this.XX2,this.YY2,ref Dir,1,Orginator);
 					if (LevelData.GameDefaults.KidsMode) // Avoids frightening with complex "closing" algorithm
 					{
-						LevelData.GameState.Player[Orginator].ScoreRecord.Score += (long) 10;
+						LevelData.GameState.Player[Orginator].ScoreRecord.Score += 10;
 						Dir = AnimDirections.IMPLODE;
 						rc = 0;
 					}
@@ -1206,7 +1206,7 @@ namespace WelvaLio
 					{
 						if(Dir == AnimDirections.IMPLODE)
 						{
-							pp = (long) LevelData.GameDefaults.DefPoints;
+							pp = LevelData.GameDefaults.DefPoints;
 						}
 						else pp = LevelData.GameState.Player[Orginator].ScoreRecord.Score - pp;
 
@@ -1523,7 +1523,7 @@ namespace WelvaLio
 							if (PresenceCnt%5 == 0) SendScoreUpdate(0);
 							if (PresenceCnt % 30 == 0) SendSyncTelegram(0);
 						}
-						LevelData.GameState.SecondsAllowed = (int) (LevelData.GameState.SecondsAllowed - 1);
+						LevelData.GameState.SecondsAllowed = LevelData.GameState.SecondsAllowed - 1;
 						if (LevelData.GameState.SecondsAllowed < 1)
 						{
 							this.EndGame();
@@ -1531,7 +1531,7 @@ namespace WelvaLio
 						}
 						break;
 					case GameModis.PL_TOURN:
-						LevelData.GameState.SecondsAllowed = (int) (LevelData.GameState.SecondsAllowed - 1);
+						LevelData.GameState.SecondsAllowed = LevelData.GameState.SecondsAllowed - 1;
 						if (LevelData.GameState.SecondsAllowed < 1)
 						{
 							this.EndGame();
@@ -1663,10 +1663,10 @@ namespace WelvaLio
 
 							LevelData.GameState.JustStarted = false;
 							LevelData.GameState.CurrentLevel = mpti_p.CurrentLevel;
-							LevelData.GameState.SecondsAllowed = (int) mpti_p.SecondsAllowed;
+							LevelData.GameState.SecondsAllowed = mpti_p.SecondsAllowed;
 
-							LevelData.GameState.LayoutX = (byte) mpti_p.LayoutX;
-							LevelData.GameState.LayoutY = (byte) mpti_p.LayoutY;
+							LevelData.GameState.LayoutX = mpti_p.LayoutX;
+							LevelData.GameState.LayoutY = mpti_p.LayoutY;
 							LevelData.GameState.TilesField = mpti_p.Tiles.Length;
 							LevelData.GameState.InitTileState(LevelData.GameState.TilesField);
 
@@ -1690,13 +1690,13 @@ namespace WelvaLio
 						case TelegramTypes.PlayerInfo:
 							MPPlayersInfo mpplay_p = ((MPPlayersInfo)(QueTele.Body));
 							if (mpplay_p == null || mpplay_p.Player == null || mpplay_p.Player.Length < mpplay_p.NumPlayers) break;
-							PJPlayer[] tpjp = new PJPlayer[(int)mpplay_p.NumPlayers];
+							PJPlayer[] tpjp = new PJPlayer[mpplay_p.NumPlayers];
 							for(int k=0;k<mpplay_p.NumPlayers;k++)
 							{
 								tpjp[k] = new PJPlayer();
 								if (mpplay_p.Player[k] == null) continue;
 								tpjp[k].ID = mpplay_p.Player[k].ID;
-								if (this.MPData.VisitorID == mpplay_p.Player[k].ID) LevelData.GameState.chalwer = (byte) k;
+								if (this.MPData.VisitorID == mpplay_p.Player[k].ID) LevelData.GameState.chalwer = k;
 								tpjp[k].isAlive = mpplay_p.Player[k].isAlive;
 								tpjp[k].ScoreRecord.SessionGUID = "";
 								tpjp[k].Init(4,
@@ -1752,7 +1752,7 @@ namespace WelvaLio
 									this.XX1 = mpmove_p.PosX;
 									this.YY1 = mpmove_p.PosY;
 									if (LevelData.currentTileSet[ind1].StoneNr == 0) LevelData.GameState.StonesLeft++; // not when the host's own Create comes back
-									LevelData.GameState.Tiles[ind1] = (byte) mpmove_p.MoveDirection;
+									LevelData.GameState.Tiles[ind1] = mpmove_p.MoveDirection;
 									LevelData.currentTileSet[ind1].Create(mpmove_p.MoveDirection,this.XX1, this.YY1, 0);
 									RenderEngine.SpawnTile(ind1);
 									int catchSelected = 0;
@@ -1780,7 +1780,7 @@ namespace WelvaLio
 						case TelegramTypes.Sync:
 							MPSyncTelegram stele = ((MPSyncTelegram)(QueTele.Body));
 							bool checkIt = false;
-							LevelData.GameState.SecondsAllowed = (int) stele.SecondsAllowed;
+							LevelData.GameState.SecondsAllowed = stele.SecondsAllowed;
 							for(int j=0;j<LevelData.currentTileSet.Length;j++)
 							{
 								if (stele.Marked.Length > j)

@@ -403,9 +403,9 @@ namespace WelvaLio
                 }
             }
             if (sx1 == GameState.LayoutX) sx1 = 0;
-            if (mx2 == -1) mx2 = (short)(GameState.LayoutX - 1);
+            if (mx2 == -1) mx2 = GameState.LayoutX - 1;
             if (sy1 == GameState.LayoutY) sy1 = 0;
-            if (my2 == -1) my2 = (short)(my2 = GameState.LayoutY - 1);
+            if (my2 == -1) my2 = GameState.LayoutY - 1;
             mx2++;
             my2++;
             int oldLSX = this.LevelSizeX;

@@ -209,7 +209,7 @@ namespace WelvaLio
 				MeshFlags.Managed, CustomVertex.PositionNormalTextured.Format, device);
 
 
-			pBuffer = (Array)tMesh.VertexBuffer.Lock(0, typeof (CustomVertex.PositionNormalTextured), 0, tMesh.NumberVertices);
+			pBuffer = tMesh.VertexBuffer.Lock(0, typeof (CustomVertex.PositionNormalTextured), 0, tMesh.NumberVertices);
 			int index2 = 0;
 
 			for(int i=0; i <= slices; i++)
@@ -234,7 +234,7 @@ namespace WelvaLio
 			}
 			tMesh.VertexBuffer.Unlock();
 
-			pBuffer = (Array)tMesh.IndexBuffer.Lock(0, typeof (short),0, numberIndices);
+			pBuffer = tMesh.IndexBuffer.Lock(0, typeof (short),0, numberIndices);
 			int index = 0;
 			short v = 0;
 			short w = 0;

@@ -308,7 +308,7 @@ namespace WelvaLio
       {
         this.MasterTile = new PJMesh();
         // Create the Tile - here we use a special mesh, if we are at a special level!
-        int specialLevel = (int)(LevelData.GameState.CurrentLevel / LevelData.MAXROUNDS) % 2;
+        int specialLevel = (LevelData.GameState.CurrentLevel / LevelData.MAXROUNDS) % 2;
         switch (specialLevel)
         {
           case 1:
@@ -349,7 +349,7 @@ namespace WelvaLio
       this.MyTile[TileNo] = new PJMesh();
       this.MyTile[TileNo].y = 0;
       this.MyTile[TileNo].x = sizex * (TileNo % LevelData.GameState.LayoutX) - (LevelData.GameState.LayoutX * sizex / 2 - 18);
-      this.MyTile[TileNo].y = sizey * (LevelData.GameState.LayoutY / 2) - ((sizey * (int)(TileNo / LevelData.GameState.LayoutX)) + 27);
+      this.MyTile[TileNo].y = sizey * (LevelData.GameState.LayoutY / 2) - ((sizey * (TileNo / LevelData.GameState.LayoutX)) + 27);
       this.MyTile[TileNo].StoneNr = LevelData.currentTileSet[TileNo].StoneNr;
       if (!this.EngineDefaults.FastStones)
         this.MyTile[TileNo].Create(this.mainDevice, PJMeshTypes.Tile, "TileBox2ppc.x", LevelData.TileSetImages[(int)ImageIDs.TILEPIC],
@@ -599,8 +599,8 @@ namespace WelvaLio
       { 
         if (objectList[o] != null)
         {
-          Vector3 pos = new Vector3((float)X, (float)Y, 0.0f);
-          Vector3 dir = new Vector3((float)X, (float)Y, 1.0f);
+          Vector3 pos = new Vector3(X, Y, 0.0f);
+          Vector3 dir = new Vector3(X, Y, 1.0f);
 
           pos = Vector3.Unproject(pos, this.mainDevice.Viewport, matProj, matView, objectList[o].meshMatrix);
           dir = Vector3.Unproject(dir, this.mainDevice.Viewport, matProj, matView, objectList[o].meshMatrix);
@@ -959,11 +959,11 @@ namespace WelvaLio
               GTile.ddx = GTile.dx/-30;
               GTile.dz = (JCh.Rnd.Next(1000)) - 1000;
               GTile.ddz = GTile.dz/-30;
-              GTile.dxa = (float)((JCh.Rnd.Next(400)/100f) - 2);
+              GTile.dxa = (JCh.Rnd.Next(400)/100f) - 2;
               GTile.ddxa = GTile.dxa/-30;
-              GTile.dya = (float)((JCh.Rnd.Next(400)/100f) - 2) ;
+              GTile.dya = (JCh.Rnd.Next(400)/100f) - 2 ;
               GTile.ddya = GTile.dya/-30;
-              GTile.dza = (float)((JCh.Rnd.Next(400)/100f) - 2);
+              GTile.dza = (JCh.Rnd.Next(400)/100f) - 2;
               GTile.ddza = GTile.dza/-30;
               break;
             case AnimTasks.DELETESTONE:
@@ -1140,7 +1140,7 @@ namespace WelvaLio
       string Prompt = "";
       int helpMsg = 3;
       if (this.LevelData.GameState.CurrentMode != GameModis.PL_SOLIT)
-        helpMsg = (int)((this.LevelData.GameState.SecondsAllowed / 4) % 7);
+        helpMsg = (this.LevelData.GameState.SecondsAllowed / 4) % 7;
       switch (helpMsg)
       {
         case 0:
