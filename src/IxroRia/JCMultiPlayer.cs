@@ -84,9 +84,7 @@ namespace IxroRia
 
             // Past here we DO have a Socket
             // If we can fire a telegram let's go!
-            MPTelegram forSend = pTele;
-            myNetHelper.Add2Que(forSend);
-            forSend = null;
+            myNetHelper.Add2Que(pTele);
 
             // If from a host, we have to look at the Destination ID
             // if not zero, only add it to that destination

@@ -219,8 +219,7 @@ namespace IxroRia
             {
                 try
                 {
-                    byte[] ipPacket = new byte[1024];
-                    ipPacket = BCast_udp_reciever.Receive(ref remoteep_Svr);
+                    byte[] ipPacket = BCast_udp_reciever.Receive(ref remoteep_Svr);
 
                     if (ipPacket.Length > 0)
                     {

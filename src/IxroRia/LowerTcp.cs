@@ -94,8 +94,7 @@ namespace IxroRia
         /// <returns></returns>
         public static int SendString(Socket s,string str)
         {
-		    byte[] LenBytes = new byte[4];
-			LenBytes=BitConverter.GetBytes(str.Length);
+		    byte[] LenBytes=BitConverter.GetBytes(str.Length);
 			s.Send(LenBytes,4,SocketFlags.None);
             return s.Send(Encoding.ASCII.GetBytes(str),str.Length,SocketFlags.None);
         }
@@ -107,9 +106,7 @@ namespace IxroRia
         /// <returns></returns>
         public static int SendBytes(Socket s, byte [] b)
         {
-            int hr = 0;
-            hr = s.Send(b, 512, SocketFlags.None);
-            return hr;
+            return s.Send(b, 512, SocketFlags.None);
         }
         public static int ReadBytes(Socket s,byte[] buf)
         {

@@ -30,8 +30,7 @@ namespace WelvaLio
         {
             // Return the Version, which is in AssemblyInfo.cs
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
-            string MyVersion = version.Major + "." + version.Minor + "." + version.Build;
-            return MyVersion;
+            return version.Major + "." + version.Minor + "." + version.Build;
         }
 
         #region "DeSerializes"

@@ -1060,7 +1060,6 @@ namespace WelvaLio
 			OnHover(int lP1, int lP2)
 		{
 			int x, y;
-			bool res;
 			PJTiles TappedTile;
 			PJTiles LastTile;
 
@@ -1069,8 +1068,7 @@ namespace WelvaLio
 			x = lP1;
 			y = lP2;
 
-			res = RenderEngine.GetStoneCoordsFromScreenPixels(ref x,ref y);
-			if (!res ) return false;
+			if (!RenderEngine.GetStoneCoordsFromScreenPixels(ref x,ref y)) return false;
 			
 			if (!((x == gKeyX) && (y == gKeyY)))
 			{

@@ -374,9 +374,8 @@ namespace WelvaLio
 								meshTextures[i] = TextureLoader.FromStream(device, Assembly.GetExecutingAssembly().GetManifestResourceStream("WelvaLio.D3D.Meshes.cedfence2.JPG"));
 							break;
 							default:
-								surfaceBitmap = textureBmp;
 								tStream = new MemoryStream();
-								surfaceBitmap.Save(tStream, ImageFormat.Bmp);
+								textureBmp.Save(tStream, ImageFormat.Bmp);
 								tStream.Position = 0;
 		
 								meshTextures[i] = TextureLoader.FromStream(device, tStream);

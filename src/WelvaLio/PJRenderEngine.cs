@@ -428,8 +428,7 @@ namespace WelvaLio
       if (this.EngineDefaults.LightsOn)
       {
         //  see if we have enough lights to deal with
-        Caps deviceCaps = this.mainDevice.DeviceCaps;
-        if (deviceCaps.VertexProcessingCaps.SupportsDirectionalLights && this.mainDevice.DeviceCaps.MaxActiveLights != 0)
+        if (this.mainDevice.DeviceCaps.VertexProcessingCaps.SupportsDirectionalLights && this.mainDevice.DeviceCaps.MaxActiveLights != 0)
         {
           // configure and enable a light
           this.mainDevice.Lights[0].Type = LightType.Directional;
