@@ -25,8 +25,8 @@ namespace WelvaLio
 		protected int YY1; // first selected voordergrund  Y index
 		protected int XX2; // second selected voordergrund x index
 		protected int YY2; // second selected voordergrund Y index
-		protected int isBigXX; // x-index of tile the mouse points at
-		protected int isBigYY; // Y-index of tile the mouse points at
+		protected int bigStoneX; // x-index of tile the mouse points at
+		protected int bigStoneY; // Y-index of tile the mouse points at
 		protected AnimDirections dire;
 		protected int gKeyX;
 		protected int gKeyY;
@@ -283,16 +283,16 @@ namespace WelvaLio
 
 			int cx = LevelData.LevelSizeX;
 			int cy = LevelData.LevelSizeY;
-			int x,y,i,x1,y1,y2,rc;
+			int p1,my_x,p2,my_y,his_x,his_y,rc;
 
 			// Initialize return variables:
 			int lx1 = 0;
 			int lx2 = 0;
 			int ly1 = 0;
 			int ly2 = 0;
-			long l_highscore;
-			long l_currscore_1;
-			long print_wingeld;
+			long startScore;
+			long bestGain;
+			long gain;
 			AnimDirections Dirs = 0;
 			AnimDirections TDirs = 0;
 
@@ -301,24 +301,24 @@ namespace WelvaLio
 			{
 				case 0:
 				case 1: // search first match-able
-					for (x=0;x<(cx*cy);x++)
+					for (p1=0;p1<(cx*cy);p1++)
 					{
-						y=x % cx;
-						x1=x / cx;
-						if (LevelData.GetTileNr(y,x1)!=0)
+						my_x=p1 % cx;
+						my_y=p1 / cx;
+						if (LevelData.GetTileNr(my_x,my_y)!=0)
 						{
-							for (i=x+1;i<(cx*cy);i++)
+							for (p2=p1+1;p2<(cx*cy);p2++)
 							{
-								y1 = i % cx;
-								ly1 = i / cx;
-								if (BamCheck(y,x1,y1,ly1,1) == 1)
+								his_x = p2 % cx;
+								ly1 = p2 / cx;
+								if (BamCheck(my_x,my_y,his_x,ly1,1) == 1)
 								{
-									rc = CheckLogic(y,x1,y1,ly1,ref Dirs,1,0);
+									rc = CheckLogic(my_x,my_y,his_x,ly1,ref Dirs,1,0);
 									if (rc == 0)
 									{
-										XX1 = y;
-										XX2 = y1;
-										YY1 = x1;
+										XX1 = my_x;
+										XX2 = his_x;
+										YY1 = my_y;
 										YY2 = ly1;
 										dire = Dirs;
 										break;
@@ -330,47 +330,47 @@ namespace WelvaLio
 					}
 					break;
 				case 2:
-					l_highscore = LevelData.GameState.CurrentPlayer().ScoreRecord.Score;
-					l_currscore_1 = 0L;
+					startScore = LevelData.GameState.CurrentPlayer().ScoreRecord.Score;
+					bestGain = 0L;
 
 					// search bester
 
-					for (x=0;x<(cx*cy);x++)
+					for (p1=0;p1<(cx*cy);p1++)
 					{
-						y=x % cx;
-						x1=x / cx;
-						if (LevelData.GetTileNr(y,x1)!=0)
+						my_x=p1 % cx;
+						my_y=p1 / cx;
+						if (LevelData.GetTileNr(my_x,my_y)!=0)
 						{
-							for (i=x+1;i<(cx*cy);i++)
+							for (p2=p1+1;p2<(cx*cy);p2++)
 							{
-								y1 = i % cx;
-								y2 = i / cx;
-								if (BamCheck(y,x1,y1,y2,1)==1)
+								his_x = p2 % cx;
+								his_y = p2 / cx;
+								if (BamCheck(my_x,my_y,his_x,his_y,1)==1)
 								{
-									LevelData.GameState.CurrentPlayer().ScoreRecord.Score = l_highscore;
-									rc = CheckLogic(y,x1,y1,y2,ref Dirs,1,0);
+									LevelData.GameState.CurrentPlayer().ScoreRecord.Score = startScore;
+									rc = CheckLogic(my_x,my_y,his_x,his_y,ref Dirs,1,0);
 									if (rc == 0)
 									{
-										print_wingeld = LevelData.GameState.CurrentPlayer().ScoreRecord.Score - l_highscore;
-										if (print_wingeld > l_currscore_1)
+										gain = LevelData.GameState.CurrentPlayer().ScoreRecord.Score - startScore;
+										if (gain > bestGain)
 										{
-											l_currscore_1 = print_wingeld;
-											lx1 = y;
-											lx2 = y1;
-											ly1 = x1;
-											ly2 = y2;
+											bestGain = gain;
+											lx1 = my_x;
+											lx2 = his_x;
+											ly1 = my_y;
+											ly2 = his_y;
 											TDirs = Dirs;
 										}
 									}
 								}
-							} // for [i]
+							} // for [p2]
 						} // if tile there
-					} // for [x]
-					LevelData.GameState.CurrentPlayer().ScoreRecord.Score = l_highscore;
+					} // for [p1]
+					LevelData.GameState.CurrentPlayer().ScoreRecord.Score = startScore;
 
-					if (l_currscore_1 > 0) // when treasure found;
+					if (bestGain > 0) // when treasure found;
 					{
-						LevelData.GameState.CurrentPlayer().ScoreRecord.Score += l_currscore_1;
+						LevelData.GameState.CurrentPlayer().ScoreRecord.Score += bestGain;
 						XX1 = lx1;
 						XX2 = lx2;
 						YY1 = ly1;
@@ -683,22 +683,22 @@ namespace WelvaLio
 		} // public int CheckEdge(...)
 
 		protected int
-			BamCheck(int a, int b, int c, int d, int wie)
+			BamCheck(int x1, int y1, int x2, int y2, int wie)
 		{
-			int lx=0;
-			int ly=0;
+			int nr1=0;
+			int nr2=0;
 			if (wie==0)
 			{
-				if((a==c)&&(b==d))return 1;else return 0;
+				if((x1==x2)&&(y1==y2))return 1;else return 0;
 			}
-			lx=LevelData.GetTileNr(a,b);
-			ly=LevelData.GetTileNr(c,d);
+			nr1=LevelData.GetTileNr(x1,y1);
+			nr2=LevelData.GetTileNr(x2,y2);
 
-			if(((lx>34) && (lx<39) && (ly>34) && (ly<39)) || ((lx>38) && (lx<43) && (ly>38) && (ly<43)) || (lx==ly))
-				if((a!=c)||(b!=d))
+			if(((nr1>34) && (nr1<39) && (nr2>34) && (nr2<39)) || ((nr1>38) && (nr1<43) && (nr2>38) && (nr2<43)) || (nr1==nr2))
+				if((x1!=x2)||(y1!=y2))
 					return 1;
 			return 0;
-		} // protected int BamCheck(int a, int b, int c, int d, int wie)
+		} // protected int BamCheck(int x1, int y1, int x2, int y2, int wie)
 
 		#endregion
 		#region class frontend methods
@@ -711,7 +711,7 @@ namespace WelvaLio
 			int cx = LevelData.LevelSizeX;	// alt: x_stone_res;
 			int cy = LevelData.LevelSizeY;	// alt: y_stone_res;
 
-			int LcX = 0;
+			int nextY = 0;
 
 			int tKeyX;
 			int tKeyY;
@@ -747,15 +747,15 @@ namespace WelvaLio
 						do
 						{
 							j++;
-							LcX = gKeyY + j;
-							if (LcX >= cy) LcX = 0;
-							if (LevelData.GetTileNr(gKeyX,LcX)>0 ) break;
-							LcX = gKeyY - j;
-							if (LcX < 0) LcX = cy-1;
-						} while ((LevelData.GetTileNr(gKeyX,LcX)<=0)&&(j<cy));
+							nextY = gKeyY + j;
+							if (nextY >= cy) nextY = 0;
+							if (LevelData.GetTileNr(gKeyX,nextY)>0 ) break;
+							nextY = gKeyY - j;
+							if (nextY < 0) nextY = cy-1;
+						} while ((LevelData.GetTileNr(gKeyX,nextY)<=0)&&(j<cy));
 						if ( j< cy )
 						{
-							gKeyY = LcX;
+							gKeyY = nextY;
 							break;
 						}
 					}
@@ -1114,12 +1114,12 @@ namespace WelvaLio
 			return Dir;
 		}
 
-		/*** === bool OnLeftMouseButton(int lP1, int lP2, int how, int Orginator) === ***/
+		/*** === bool OnLeftMouseButton(int lP1, int lP2, int how, int Originator) === ***/
 		public bool
-			OnLeftMouseButton(int lP1, int lP2, int how, int Orginator)
+			OnLeftMouseButton(int lP1, int lP2, int how, int Originator)
 		{
-			// Orginator was init = -1 ==> 'Do nothing!' because of not having been triggered internally !
-			if ((LevelData.GameState.TITSHOW != GameStatusFlags.GAMERUNS)||(Orginator < 0)) return false;
+			// Originator was init = -1 ==> 'Do nothing!' because of not having been triggered internally !
+			if ((LevelData.GameState.TITSHOW != GameStatusFlags.GAMERUNS)||(Originator < 0)) return false;
 
 			// Only show the current state of visual orientation in click-catching over playboard
 			if ((how & 4) != 0)
@@ -1128,7 +1128,7 @@ namespace WelvaLio
 				lP2 = this.gKeyY;
 			}
 
-			MarkStone(false,Orginator);
+			MarkStone(false,Originator);
 			
 			// In this case, only visual feedback is wanted!
 			if ((how & 2) != 0) return false; // just shown a "becoming selected"-visual indicator
@@ -1147,7 +1147,7 @@ namespace WelvaLio
 				tres = RenderEngine.GetStoneCoordsFromScreenPixels(ref x, ref y);
 			}
 
-			if ((x < 0) || (y < 0) || (this.isBigXX != x) || (this.isBigYY != y)) return false;
+			if ((x < 0) || (y < 0) || (this.bigStoneX != x) || (this.bigStoneY != y)) return false;
 
 			if ((LevelData.GetTileNr(x,y) == 0) || (((how & 1) == 0) && !tres)) // only called from UI click event
 			{
@@ -1192,11 +1192,11 @@ namespace WelvaLio
 
 				if (BamCheck(this.XX1,this.YY1,this.XX2,this.YY2,1) == 1)
 				{
-					pp = LevelData.GameState.Player[Orginator].ScoreRecord.Score;
-					rc = CheckLogic(this.XX1,this.YY1,this.XX2,this.YY2,ref Dir,1,Orginator);
+					pp = LevelData.GameState.Player[Originator].ScoreRecord.Score;
+					rc = CheckLogic(this.XX1,this.YY1,this.XX2,this.YY2,ref Dir,1,Originator);
 					if (LevelData.GameDefaults.KidsMode) // Avoids frightening with complex "closing" algorithm
 					{
-						LevelData.GameState.Player[Orginator].ScoreRecord.Score += 10;
+						LevelData.GameState.Player[Originator].ScoreRecord.Score += 10;
 						Dir = AnimDirections.IMPLODE;
 						rc = 0;
 					}
@@ -1206,9 +1206,9 @@ namespace WelvaLio
 						{
 							pp = LevelData.GameDefaults.DefPoints;
 						}
-						else pp = LevelData.GameState.Player[Orginator].ScoreRecord.Score - pp;
+						else pp = LevelData.GameState.Player[Originator].ScoreRecord.Score - pp;
 
-						StoneValid(Dir,(int) pp, Orginator);
+						StoneValid(Dir,(int) pp, Originator);
 					}
 				}
 				else rc = 1;
@@ -1225,11 +1225,11 @@ namespace WelvaLio
 					{
 						this.butstate=0;
 						RenderEngine.PlaySound(SoundIDs.WRONGSTONE,this.XX1,this.YY1,0);
-						if (LevelData.GameState.Player[Orginator].ScoreRecord.Score > ((long) 5 * LevelData.GameDefaults.DefPoints))
+						if (LevelData.GameState.Player[Originator].ScoreRecord.Score > ((long) 5 * LevelData.GameDefaults.DefPoints))
 						{
-							LevelData.GameState.Player[Orginator].ScoreRecord.Score -= ((long) 5 * LevelData.GameDefaults.DefPoints);
+							LevelData.GameState.Player[Originator].ScoreRecord.Score -= ((long) 5 * LevelData.GameDefaults.DefPoints);
 						}
-						else LevelData.GameState.Player[Orginator].ScoreRecord.Score = 0;
+						else LevelData.GameState.Player[Originator].ScoreRecord.Score = 0;
 						LevelData.GetTile(this.XX2,this.YY2).Unselect();
 						this.XX2 = 0;
 						this.YY2 = 0;
@@ -1237,7 +1237,7 @@ namespace WelvaLio
 				}
 			}
 			return true;
-		} // public bool OnLeftMouseButton(int lP1, int lP2, int how, int Orginator)
+		} // public bool OnLeftMouseButton(int lP1, int lP2, int how, int Originator)
 
 		/* === Highlighit the currently selected stone === */
 		public bool
@@ -1341,21 +1341,21 @@ namespace WelvaLio
 		public bool
 			NextRound()
 		{
-			GameStatusFlags savvy;
-			int las, i;
+			GameStatusFlags savedState;
+			int showFlag, i;
 
 			if (!LevelData.GameState.JustStarted && (LevelData.GameState.CurrentMode == GameModis.PL_TOURN) && (LevelData.GameDefaults.Zwischenspiel) && (LevelData.GameState.CurrentLevel >= 0))
 			{
-				savvy = LevelData.GameState.TITSHOW;
+				savedState = LevelData.GameState.TITSHOW;
 				LevelData.GameState.TITSHOW = GameStatusFlags.GAMEPAUSED;
-				las = 4;
+				showFlag = 4;
 				if (LevelData.GameState.CurrentMode == GameModis.PL_CHALL)
 				{
-					las = 5;
+					showFlag = 5;
 				}
-				PJHiscDlg dlg = new PJHiscDlg(LevelData.GameDefaults.DeviceType,RenderEngine,LevelData.GameState,las);
+				PJHiscDlg dlg = new PJHiscDlg(LevelData.GameDefaults.DeviceType,RenderEngine,LevelData.GameState,showFlag);
 				dlg.ShowDialog();
-				LevelData.GameState.TITSHOW = savvy;
+				LevelData.GameState.TITSHOW = savedState;
 			}
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 
@@ -1427,8 +1427,8 @@ namespace WelvaLio
 				tres = RenderEngine.GetStoneCoordsFromScreenPixels(ref posx, ref posy);
 			}
 
-			this.isBigXX = posx;
-			this.isBigYY = posy;
+			this.bigStoneX = posx;
+			this.bigStoneY = posy;
 
 			//no hit on a field stone, hover over and turn it off!
 			if (((how & 1) == 0) && !tres)
