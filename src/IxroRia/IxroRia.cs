@@ -268,13 +268,13 @@ namespace IxroRia
                 {
                     if (keys[i] > keys[j])
                     {
-                        int ip = keys[i];
+                        int key = keys[i];
                         keys[i] = keys[j]; // switch 
-                        keys[j] = ip;
+                        keys[j] = key;
  
-                        IPAddress bip = HostIPs[i]; // switch 
+                        IPAddress addr = HostIPs[i]; // switch 
                         HostIPs[i] = HostIPs[j];
-                        HostIPs[j] = bip;
+                        HostIPs[j] = addr;
                     }
                 }
             }

@@ -348,7 +348,7 @@ namespace IxroRia
 
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 IPEndPoint epServer = new IPEndPoint(MPCurrentSession.HostIPs[cnt], MPCurrentSession.HostPort);
-                String iTMP = "";
+                String response = "";
 
                 try
                 {
@@ -366,16 +366,16 @@ namespace IxroRia
                         LowerTcp.SendString(socket, GFConsts.handshake_string + webOrPc + PlayerName);
 
                         // Read back the response...
-                        iTMP = LowerTcp.ReadString(socket, 1000);
+                        response = LowerTcp.ReadString(socket, 1000);
 
-                        if (iTMP == null)
+                        if (response == null)
                         {
                             throw new System.Exception("Connection Timeout");
                         }
 
                         try
                         {
-                            realId = byte.Parse(iTMP);
+                            realId = byte.Parse(response);
                         }
                         catch
                         {

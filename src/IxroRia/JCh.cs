@@ -284,19 +284,19 @@ namespace IxroRia
 
 					if (reader.IsEmptyElement==false)
 					{
-						string n3 = reader.Name;
+						string memberName = reader.Name;
 						try
 						{
 							PropertyInfo prop=null;
 							Type TType2;
-							FieldInfo field=thetype.GetField(n3);
+							FieldInfo field=thetype.GetField(memberName);
 							if (field != null)
 							{
 								TType2 = field.FieldType;
 							}
 							else
 							{
-								prop = thetype.GetProperty(n3);
+								prop = thetype.GetProperty(memberName);
 								if (prop == null)
 									continue;
 								TType2 = prop.PropertyType;

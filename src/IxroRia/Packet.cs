@@ -330,33 +330,33 @@ namespace IxroRia
 						Telegram.Body = new MPScoreUpdate();
 						if(!HasBytes(b,i,1))
 							return false;
-						byte num = b[i];i++;
-						if(!HasBytes(b,i,num * 3))
+						byte scoreCount = b[i];i++;
+						if(!HasBytes(b,i,scoreCount * 3))
 							return false;
-						((MPScoreUpdate)Telegram.Body).NumPlayers = num;
-						((MPScoreUpdate)Telegram.Body).Score = new Int64[num];
-						for(int j = 0;j < num;j++)
+						((MPScoreUpdate)Telegram.Body).NumPlayers = scoreCount;
+						((MPScoreUpdate)Telegram.Body).Score = new Int64[scoreCount];
+						for(int j = 0;j < scoreCount;j++)
 						{
-							int ll;
-							ll = b[i] * 65536;
+							int score;
+							score = b[i] * 65536;
 							i++;
-							ll += b[i] * 256;
+							score += b[i] * 256;
 							i++;
-							ll += b[i];
+							score += b[i];
 							i++;
-							((MPScoreUpdate)Telegram.Body).Score[j] = ll;
+							((MPScoreUpdate)Telegram.Body).Score[j] = score;
 						}
 						break;
 					case TelegramTypes.PlayerInfo:
 						Telegram.Body = new MPPlayersInfo();
 						if(!HasBytes(b,i,1))
 							return false;
-                        byte num1 = b[i]; i++;
-						((MPPlayersInfo)Telegram.Body).NumPlayers = num1;
+                        byte playerCount = b[i]; i++;
+						((MPPlayersInfo)Telegram.Body).NumPlayers = playerCount;
 						((MPPlayersInfo)Telegram.Body).Player =
-							new  MPPlayerInfo[num1];
+							new  MPPlayerInfo[playerCount];
 
-						for(Int32 j = 0;j < num1;j++)
+						for(Int32 j = 0;j < playerCount;j++)
 						{
 							((MPPlayersInfo)Telegram.Body).Player[j] = new MPPlayerInfo();
 							if(!HasBytes(b,i,6))
@@ -434,15 +434,15 @@ namespace IxroRia
 						((MPSyncTelegram)Telegram.Body).SecondsAllowed = l;
 
 
-						Int32 ll2;
-						ll2 = b[i]; i++;
-						if(!HasBytes(b,i,ll2 * 3))
+						Int32 stoneCount;
+						stoneCount = b[i]; i++;
+						if(!HasBytes(b,i,stoneCount * 3))
 							return false;
-						((MPSyncTelegram)Telegram.Body).Marked = new bool[ll2];
-						((MPSyncTelegram)Telegram.Body).Selected = new bool[ll2];
-						((MPSyncTelegram)Telegram.Body).StoneNr = new byte[ll2];
+						((MPSyncTelegram)Telegram.Body).Marked = new bool[stoneCount];
+						((MPSyncTelegram)Telegram.Body).Selected = new bool[stoneCount];
+						((MPSyncTelegram)Telegram.Body).StoneNr = new byte[stoneCount];
 
-						for(int j = 0; j < ll2;j++)
+						for(int j = 0; j < stoneCount;j++)
 						{
 							if(b[i] == 0)
 								((MPSyncTelegram)Telegram.Body).Marked[j] = false;
@@ -450,7 +450,7 @@ namespace IxroRia
 								((MPSyncTelegram)Telegram.Body).Marked[j] = true;
 							i++;
 						}
-						for(int j = 0; j < ll2 ;j++)
+						for(int j = 0; j < stoneCount ;j++)
 						{
 							if(b[i] == 0)
 								((MPSyncTelegram)Telegram.Body).Selected[j] = false;
@@ -458,7 +458,7 @@ namespace IxroRia
 								((MPSyncTelegram)Telegram.Body).Selected[j] = true;
 							i++;
 						}
-						for(Int32 j = 0;j < ll2 ;j++)
+						for(Int32 j = 0;j < stoneCount ;j++)
 						{
 							((MPSyncTelegram)Telegram.Body).StoneNr[j] = b[i];
 							i++;

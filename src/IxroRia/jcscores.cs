@@ -470,7 +470,7 @@ namespace IxroRia
         #endregion
 
         #region DrawHighScores
-        public bool DrawHighscores(DeviceTypes DevType, JCScoresRecord PlayerRecord, Control ctrlDlg, int DeltaX, bool ShowOffline, int namesize, int DPIFactor)
+        public bool DrawHighscores(DeviceTypes DevType, JCScoresRecord PlayerRecord, Control ctrlDlg, int TopMargin, bool ShowOffline, int namesize, int DPIFactor)
         {
             JCScoresRecord[] Scores;
             string Title = "Local High-Scores";
@@ -485,7 +485,7 @@ namespace IxroRia
                 this.UpdateOnlineScores();
             }
 
-            int TopOffset = DeltaX;
+            int TopOffset = TopMargin;
             int LineHeight = ctrlDlg.Height / (15 * DPIFactor);
             int SmallLine = (int)(LineHeight / 2.5f);
             if (SmallLine < 6)

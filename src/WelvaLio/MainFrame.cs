@@ -172,10 +172,10 @@ namespace WelvaLio
 				pe.Graphics.Clear(Color.Black);
 				base.OnPaint (pe);
 
-				string	LintString = "Loading, please wait...";
+				string	LoadingText = "Loading, please wait...";
 				using(Font    BoldFont = new Font("Tahoma",12,FontStyle.Bold))
-				using(SolidBrush LintBrush = new System.Drawing.SolidBrush( Color.Yellow))
-					pe.Graphics.DrawString(LintString, BoldFont, LintBrush, 40, this.Height - 25*DPIFactor);
+				using(SolidBrush LoadingBrush = new System.Drawing.SolidBrush( Color.Yellow))
+					pe.Graphics.DrawString(LoadingText, BoldFont, LoadingBrush, 40, this.Height - 25*DPIFactor);
 			}
 		}
 

@@ -127,14 +127,14 @@ namespace WelvaLio
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
                     Cursor.Current = Cursors.WaitCursor;
-                    string str = this.mGame.LevelData.GameState.ScoreBoard.RegisterPlayer(this.mGame.LevelData.GameState.CurrentPlayer().ScoreRecord);
+                    string registerMessage = this.mGame.LevelData.GameState.ScoreBoard.RegisterPlayer(this.mGame.LevelData.GameState.CurrentPlayer().ScoreRecord);
                     if (this.mGame.LevelData.GameState.ScoreBoard.IsRegistered)
                     {
                         this.mGame.LevelData.GameState.Save();
                     }
                     Cursor.Current = Cursors.Default;
                     dialog.Dispose();
-                    dialog = new PJBaseDialog(str);
+                    dialog = new PJBaseDialog(registerMessage);
                     dialog.NoButtonHide();
                     dialog.YesButtonText = "Ok";
                     dialog.Text = "Score Registration...";
@@ -144,17 +144,17 @@ namespace WelvaLio
             }
             if (this.mGame.LevelData.GameState.ScoreBoard.IsRegistered)
             {
-                PJBaseDialog dialog2;
+                PJBaseDialog updateDialog;
                 Cursor.Current = Cursors.WaitCursor;
                 Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 WelvaLio.com.welvalio.UpdateInfo updateInfo = null;
-                string text1 = "http://updates.tilegame.example";
+                string updateServer = "http://updates.tilegame.example";
                 string checkError = null;
                 try
                 {
                     using (com.welvalio.ws ws = new com.welvalio.ws())
                     {
-                        ws.Url = text1 + "/ws.asmx";
+                        ws.Url = updateServer + "/ws.asmx";
                         updateInfo = ws.GetUpdateInfo(this.mGame.LevelData.GameState.ScoreBoard.GameGUID, "NET11", "CAB", this.mGame.LevelData.GameState.ScoreBoard.PlatformGUID, version.Major, version.Minor, version.Build);
                     }
                 }
@@ -165,11 +165,11 @@ namespace WelvaLio
                 Cursor.Current = Cursors.Default;
                 if ((updateInfo != null) && updateInfo.IsAvailable)
                 {
-                    bool flag = true;
-                    bool flag2 = false;
+                    bool askFirst = true;
+                    bool canInstall = false;
                     if (updateInfo.ActionType == "MSI")
                     {
-                        flag2 = true;
+                        canInstall = true;
                     }
                     string localFile = null;
                     if (!string.IsNullOrEmpty(updateInfo.FileName) && (updateInfo.FileName != "..") && (System.IO.Path.GetFileName(updateInfo.FileName) == updateInfo.FileName))
@@ -178,23 +178,23 @@ namespace WelvaLio
                     }
                     if ((localFile != null) && System.IO.File.Exists(localFile))
                     {
-                        dialog2 = new PJBaseDialog("There is a file with the same name already on your PC. Do you want to install it instead of trying to download a new copy again? The one on the web might be newer");
-                        dialog2.Text = "Use existing?";
-                        if (dialog2.ShowDialog() == DialogResult.OK)
+                        updateDialog = new PJBaseDialog("There is a file with the same name already on your PC. Do you want to install it instead of trying to download a new copy again? The one on the web might be newer");
+                        updateDialog.Text = "Use existing?";
+                        if (updateDialog.ShowDialog() == DialogResult.OK)
                         {
-                            dialog2.Dispose();
+                            updateDialog.Dispose();
                             IxroRia.JCh.StartInstaller(localFile);
                             this.closeApp = true;
                             this.Close();
                             return;
                         }
-                        dialog2.Dispose();
-                        flag = false;
+                        updateDialog.Dispose();
+                        askFirst = false;
                     }
-                    if (flag)
+                    if (askFirst)
                     {
                         string msgText = string.Format("There is a new update available: new Version ({1}) published at {0}.", updateInfo.LastUpdated.ToString(), updateInfo.newVersion);
-                        if (flag2)
+                        if (canInstall)
                         {
                             msgText = msgText + "Do you want to download and install it now?";
                         }
@@ -202,27 +202,27 @@ namespace WelvaLio
                         {
                             msgText = msgText + "Do you want to download it now?";
                         }
-                        dialog2 = new PJBaseDialog(msgText);
-                        dialog2.Text = "Update now?";
-                        if (dialog2.ShowDialog() == DialogResult.OK)
+                        updateDialog = new PJBaseDialog(msgText);
+                        updateDialog.Text = "Update now?";
+                        if (updateDialog.ShowDialog() == DialogResult.OK)
                         {
-                            flag = false;
+                            askFirst = false;
                         }
-                        dialog2.Dispose();
+                        updateDialog.Dispose();
                     }
-                    if (!flag)
+                    if (!askFirst)
                     {
                         Application.DoEvents();
-                        dialog2 = new PJBaseDialog("Downloading, please wait...");
-                        dialog2.YesButtonHide();
-                        dialog2.NoButtonText = "Cancel";
+                        updateDialog = new PJBaseDialog("Downloading, please wait...");
+                        updateDialog.YesButtonHide();
+                        updateDialog.NoButtonText = "Cancel";
                         IxroRia.WebGameFrame.WGFUpdateInfo found = new IxroRia.WebGameFrame.WGFUpdateInfo();
                         found.Url = updateInfo.Url;
                         found.FileName = localFile;
-                        dialog2.GFcanInstall = flag2;
-                        dialog2.StartDownload(found);
-                        dialog2.ShowDialog();
-                        if (flag2)
+                        updateDialog.GFcanInstall = canInstall;
+                        updateDialog.StartDownload(found);
+                        updateDialog.ShowDialog();
+                        if (canInstall)
                         {
                             this.closeApp = true;
                             this.Close();
@@ -231,12 +231,12 @@ namespace WelvaLio
                 }
                 else
                 {
-                    dialog2 = new PJBaseDialog(checkError ?? "No Updates currently available. Please check again later.");
-                    dialog2.YesButtonText = "Ok";
-                    dialog2.NoButtonHide();
-                    dialog2.Text = "Update Check...";
-                    dialog2.ShowDialog();
-                    dialog2.Dispose();
+                    updateDialog = new PJBaseDialog(checkError ?? "No Updates currently available. Please check again later.");
+                    updateDialog.YesButtonText = "Ok";
+                    updateDialog.NoButtonHide();
+                    updateDialog.Text = "Update Check...";
+                    updateDialog.ShowDialog();
+                    updateDialog.Dispose();
                 }
             }
         }

@@ -60,12 +60,12 @@ namespace WelvaLio
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			int iMargin = 20;
+			int iNameSize = 20;
 			if (this.Width > this.Height || this.Width > 400)
-				iMargin = 40;
+				iNameSize = 40;
 
 			GameState.ScoreBoard.DrawHighscores(mDeviceType, GameState.CurrentPlayer().ScoreRecord, this, 
-				this.TopMargin, ShowOffline, iMargin, DPIFactor);
+				this.TopMargin, ShowOffline, iNameSize, DPIFactor);
 			base.OnPaint (e);
 		}
 	}

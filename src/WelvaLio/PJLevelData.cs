@@ -82,7 +82,7 @@ namespace WelvaLio
         {
             long IDnum = 0;
             DateTime myServerDate = DateTime.Now;
-            bool lDefaultNeeded=false;
+            bool lTileSetLoaded=false;
             bool lCacheIsOld=false;
 
             //check if there is a default file defined and try to load it
@@ -104,7 +104,7 @@ namespace WelvaLio
                     //check if file in cash is older than the one on server
                     if(DateTime.Compare(myServerDate, myFileDate) > 0)
                     {
-                        lDefaultNeeded = false;
+                        lTileSetLoaded = false;
                         lCacheIsOld = true;
                         myServerDate = myFileDate;
                     }
@@ -113,45 +113,45 @@ namespace WelvaLio
                         myServerDate = myFileDate;
                         tsLevelData = LoadTileSetFromDisk(n);
                         if(tsLevelData != null)
-                            lDefaultNeeded = true;
+                            lTileSetLoaded = true;
                     }
                 }
-                if(lDefaultNeeded == false || lCacheIsOld)
+                if(lTileSetLoaded == false || lCacheIsOld)
                 {
                     string myQuestion="";
                     if(lCacheIsOld)
                         myQuestion="There is an updated version of your current Tileset available on tileset-service.example. Do you want to download it now?";
                     else
                         myQuestion="You selected a new Tileset that has to be downloaded from the internet. Depending on your connection speed this can take a while. In case you are not online right now, WelvaLio will try to establish a connection to the internet automatically. Do you want to continue?";
-                    PJBaseDialog ya = new PJBaseDialog(myQuestion);
-                    if(ya.ShowDialog() == DialogResult.OK)
+                    PJBaseDialog QuestionDlg = new PJBaseDialog(myQuestion);
+                    if(QuestionDlg.ShowDialog() == DialogResult.OK)
                     {
                         Application.DoEvents();
-                        ya.GFQuestionLabel.Text = "Downloading, please wait...";
-                        ya.Text = "Downloading...";
-                        ya.NoButtonHide();
-                        ya.YesButtonHide();
-                        ya.Show();
+                        QuestionDlg.GFQuestionLabel.Text = "Downloading, please wait...";
+                        QuestionDlg.Text = "Downloading...";
+                        QuestionDlg.NoButtonHide();
+                        QuestionDlg.YesButtonHide();
+                        QuestionDlg.Show();
                         Application.DoEvents();
-                        ws  b = new ws();
-                        b.Url = "http://updates.tileset-service.example/ws.asmx";
-                        Path = b.Url;
-                        b.Timeout = 60000;
+                        ws  service = new ws();
+                        service.Url = "http://updates.tileset-service.example/ws.asmx";
+                        Path = service.Url;
+                        service.Timeout = 60000;
                         try
                         {
-                            tsLevelData = b.DownloadTileSet(IDnum);
-                            b = null;
-                            lDefaultNeeded = true;
+                            tsLevelData = service.DownloadTileSet(IDnum);
+                            service = null;
+                            lTileSetLoaded = true;
                             if(tsLevelData == null)
                             {
-                                lDefaultNeeded = false;
+                                lTileSetLoaded = false;
                             }
                             else
                             {
                                 if(tsLevelData.Levels == null)
                                     CreateDefaultLevel();
 
-                                ya.GFQuestionLabel.Text = "Caching to Disk, please wait...";
+                                QuestionDlg.GFQuestionLabel.Text = "Caching to Disk, please wait...";
                                 Application.DoEvents();
                                 FileStream       levelfile = new FileStream(GameDefaults.SettingsPath + @"\WelvaLio_" + IDnum + ".TileSet", FileMode.Create, FileAccess.Write);
                                 StreamWriter     sw = new StreamWriter(levelfile);
@@ -163,30 +163,30 @@ namespace WelvaLio
                         {
                             string s = e.Message;
                         }
-                        ya.Close();
+                        QuestionDlg.Close();
                     }
                     else
                     {
                         if(lCacheIsOld)
                             tsLevelData = LoadTileSetFromDisk(n);
-                        lDefaultNeeded = lCacheIsOld && tsLevelData != null;
+                        lTileSetLoaded = lCacheIsOld && tsLevelData != null;
                     }
                 }
             }
 
             //else we use the path to load the file
-            if(!lDefaultNeeded && IDnum == 0 && Path != null && Path.Length > 0 && File.Exists(Path))
+            if(!lTileSetLoaded && IDnum == 0 && Path != null && Path.Length > 0 && File.Exists(Path))
             {
                 myServerDate = File.GetCreationTime(Path);
                 tsLevelData = LoadTileSetFromDisk(Path);
                 if(tsLevelData != null)
-                    lDefaultNeeded = true;
+                    lTileSetLoaded = true;
             }
             System.GC.Collect();
 
             //well if we can't load one from the path provided we better
             //use the internal default we have created
-            if(tsLevelData == null || lDefaultNeeded==false || tsLevelData.Levels == null)
+            if(tsLevelData == null || lTileSetLoaded==false || tsLevelData.Levels == null)
             {
                 tsLevelData = new TileSet();
 
@@ -199,7 +199,7 @@ namespace WelvaLio
                 tsLevelData.Name = "Internal Default TileSet";
                 tsLevelData.TBMs = null;
                 CreateDefaultLevel();
-                lDefaultNeeded = true;
+                lTileSetLoaded = true;
             }
             else
             {
@@ -210,7 +210,7 @@ namespace WelvaLio
                 GetImage(tsLevelData.PicIDs[(int)ImageIDs.STARTPIC], ImageIDs.STARTPIC);
                 InitSounds(tsLevelData);
             }
-            return lDefaultNeeded;
+            return lTileSetLoaded;
         }
 
         public bool Start()

@@ -145,7 +145,7 @@ namespace WelvaLio
 			ddz = 0;
 		}
 
-		private static int GetExp(int w)
+		private static int NextPowerOfTwo(int w)
 		{
 			for(int i = 1;;i=i << 1)
 			{
@@ -162,8 +162,8 @@ namespace WelvaLio
 			int xsize = tBmp.Width / 7;
 			int ysize = tBmp.Height / 6;
 
-			int bmpWidth = GetExp(xsize);
-			int bmpHeight = GetExp(ysize);
+			int bmpWidth = NextPowerOfTwo(xsize);
+			int bmpHeight = NextPowerOfTwo(ysize);
 
             
 			Bitmap surfaceBmp = new Bitmap(bmpWidth, bmpHeight);
@@ -180,8 +180,8 @@ namespace WelvaLio
 		}
 		private static Bitmap MakeBackBMP(Bitmap tBmp)
 		{
-			int bmpWidth = GetExp(tBmp.Width);
-			int bmpHeight = GetExp(tBmp.Height);
+			int bmpWidth = NextPowerOfTwo(tBmp.Width);
+			int bmpHeight = NextPowerOfTwo(tBmp.Height);
             
 			Bitmap surfaceBmp = new Bitmap(bmpWidth, bmpHeight);
 

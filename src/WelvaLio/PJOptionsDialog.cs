@@ -81,9 +81,9 @@ namespace WelvaLio
             }
         }
 
-        public PJOptionsDialog(PJGameDefaults tGame, GameStatusFlags tInGame, PJRenderEngine pRE, JCScores tScores)
+        public PJOptionsDialog(PJGameDefaults tGameDefaults, GameStatusFlags tInGame, PJRenderEngine pRE, JCScores tScores)
         {
-            this.GameDefaults = tGame;
+            this.GameDefaults = tGameDefaults;
             this.inGame = tInGame;
             this.ScoreBoard = tScores;
             this.RenderEngine = pRE;
@@ -98,29 +98,29 @@ namespace WelvaLio
         public void UpdateTileSetCombo(object sender, EventArgs e)
         {
             int index = 0;
-            int num2 = -1;
+            int selectIndex = -1;
             for (int i = 0; i < this.mTsEnum.Length; i++)
             {
-                bool flag1 = false;
-                bool flag2 = false;
-                foreach (TileSetEnum enum2 in this.comboTileSet.Items)
+                bool upToDate = false;
+                bool updated = false;
+                foreach (TileSetEnum listed in this.comboTileSet.Items)
                 {
-                    if (enum2.ID == this.mTsEnum[i].ID)
+                    if (listed.ID == this.mTsEnum[i].ID)
                     {
-                        if (JCh.IsLaterThan(this.mTsEnum[i].LastUpdate, enum2.LastUpdate))
+                        if (JCh.IsLaterThan(this.mTsEnum[i].LastUpdate, listed.LastUpdate))
                         {
-                            flag2 = true;
+                            updated = true;
                         }
                         else
                         {
-                            flag1 = true;
+                            upToDate = true;
                         }
                         break;
                     }
                 }
-                if (!flag1 || flag2)
+                if (!upToDate || updated)
                 {
-                    if (flag2)
+                    if (updated)
                     {
                         this.mTsEnum[i].Name = this.mTsEnum[i].Name + " (Updated!)";
                     }
@@ -132,13 +132,13 @@ namespace WelvaLio
                     this.comboTileSet.BackColor = Color.Red;
                     if (this.GameDefaults.DEFLevelFile.ID == this.mTsEnum[i].ID)
                     {
-                        num2 = index;
+                        selectIndex = index;
                     }
                 }
             }
-            if (num2 >= 0)
+            if (selectIndex >= 0)
             {
-                this.comboTileSet.SelectedIndex = num2;
+                this.comboTileSet.SelectedIndex = selectIndex;
             }
         }
 
@@ -158,15 +158,15 @@ namespace WelvaLio
             {
                 this.GameDefaults.StartRound = 1;
             }
-            TileSetEnum enum2 = new TileSetEnum();
-            enum2.ID = this.GameDefaults.DEFLevelFile.ID;
-            enum2.Name = this.GameDefaults.DEFLevelFile.TileSetName;
-            enum2.Path = "";
-            enum2.LastUpdate = this.GameDefaults.DEFLevelFile.LastUpdate;
+            TileSetEnum current = new TileSetEnum();
+            current.ID = this.GameDefaults.DEFLevelFile.ID;
+            current.Name = this.GameDefaults.DEFLevelFile.TileSetName;
+            current.Path = "";
+            current.LastUpdate = this.GameDefaults.DEFLevelFile.LastUpdate;
             base.DialogResult = DialogResult.OK;
             try
             {
-                if ((enum2.ID != ((TileSetEnum) this.comboTileSet.SelectedItem).ID) || JCh.IsLaterThan(((TileSetEnum) this.comboTileSet.SelectedItem).LastUpdate, enum2.LastUpdate))
+                if ((current.ID != ((TileSetEnum) this.comboTileSet.SelectedItem).ID) || JCh.IsLaterThan(((TileSetEnum) this.comboTileSet.SelectedItem).LastUpdate, current.LastUpdate))
                 {
                     this.GameDefaults.DEFLevelFile = new TileSetNames();
                     this.GameDefaults.DEFLevelFile.TileSetName = ((TileSetEnum)this.comboTileSet.SelectedItem).Name;
@@ -210,38 +210,38 @@ namespace WelvaLio
             item.ID = 0L;
             item.Name = "Default TileSet";
             this.comboTileSet.Items.Clear();
-            int num = 0;
+            int selectIndex = 0;
             int index = this.comboTileSet.Items.Add(item);
-            DirectoryInfo info = new DirectoryInfo(this.GameDefaults.SettingsPath);
-            foreach (FileSystemInfo info2 in info.GetFileSystemInfos())
+            DirectoryInfo settingsDir = new DirectoryInfo(this.GameDefaults.SettingsPath);
+            foreach (FileSystemInfo file in settingsDir.GetFileSystemInfos())
             {
-                if (info2.Extension.ToUpper() == ".TILESET")
+                if (file.Extension.ToUpper() == ".TILESET")
                 {
                     try
                     {
                         XmlTextReader reader;
                         item = new TileSetEnum();
-                        using (FileStream stream = new FileStream(info2.FullName, FileMode.Open))
+                        using (FileStream stream = new FileStream(file.FullName, FileMode.Open))
                         {
                             reader = new XmlTextReader(stream);
                             item.Name = JCh.XMLGetTagValueByName(reader, "Name");
                             reader.Close();
                         }
-                        string str = "WelvaLio_";
-                        if (info2.Name.Substring(0, str.Length) == str)
+                        string prefix = "WelvaLio_";
+                        if (file.Name.Substring(0, prefix.Length) == prefix)
                         {
-                            item.ID = JCh.CLng(info2.Name.Substring(str.Length, info2.Name.Length - (str.Length + ".Tileset".Length)));
+                            item.ID = JCh.CLng(file.Name.Substring(prefix.Length, file.Name.Length - (prefix.Length + ".Tileset".Length)));
                         }
                         else
                         {
                             item.ID = 0L;
                         }
-                        item.Path = this.GameDefaults.SettingsPath + @"\" + info2.Name;
-                        item.LastUpdate = info2.LastWriteTime.ToShortDateString();
+                        item.Path = this.GameDefaults.SettingsPath + @"\" + file.Name;
+                        item.LastUpdate = file.LastWriteTime.ToShortDateString();
                         index = this.comboTileSet.Items.Add(item);
                         if (this.GameDefaults.DEFLevelFile.ID == item.ID)
                         {
-                            num = index;
+                            selectIndex = index;
                         }
                     }
                     catch (Exception)
@@ -249,14 +249,13 @@ namespace WelvaLio
                     }
                 }
             }
-            this.comboTileSet.SelectedIndex = num;
+            this.comboTileSet.SelectedIndex = selectIndex;
             if (this.ScoreBoard.HasIP())
             {
                 try
                 {
                     this.PJws.Url = "http://levels5.tilegame.example/ws.asmx";
-                    AsyncCallback callback = new AsyncCallback(this.AddRemoteSets);
-                    this.PJws.BeginEnumTileSets(0L, (int)this.GameDefaults.DeviceType, callback, this.PJws);
+                    this.PJws.BeginEnumTileSets(0L, (int)this.GameDefaults.DeviceType, new AsyncCallback(this.AddRemoteSets), this.PJws);
                 }
                 catch (Exception)
                 {
@@ -266,17 +265,17 @@ namespace WelvaLio
 
         public void AddRemoteSets(IAsyncResult ar)
         {
-            bool flag = false;
-            ws asyncState = (ws)ar.AsyncState;
+            bool received = false;
+            ws service = (ws)ar.AsyncState;
             try
             {
-                this.mTsEnum = asyncState.EndEnumTileSets(ar);
-                flag = true;
+                this.mTsEnum = service.EndEnumTileSets(ar);
+                received = true;
             }
             catch
             {
             }
-            if (flag)
+            if (received)
             {
                 try
                 {

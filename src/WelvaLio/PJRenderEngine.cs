@@ -729,11 +729,11 @@ namespace WelvaLio
         this.ViewPointZ = saveZ;
     }
 
-    public void SetDistanceAbs(float deltax, float deltay, float deltaz)
+    public void SetDistanceAbs(float targetX, float targetY, float targetZ)
     {
 
-      this.ViewPointXTarget = deltax;
-      this.ViewPointYTarget = deltay;
+      this.ViewPointXTarget = targetX;
+      this.ViewPointYTarget = targetY;
     }
 
     public bool GetStoneCoordsFromScreenPixels(ref int x, ref int y)

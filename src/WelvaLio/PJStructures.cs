@@ -393,13 +393,13 @@ namespace WelvaLio {
     /// Return count of active players
     /// </summary>
     public int GetAlives() {
-      int GetAlives = 0;
+      int alives = 0;
       for (int ii = 0; ii < mPlayers; ii++) {
         if (Player[ii] != null && Player[ii].isAlive) {
-          GetAlives++;
+          alives++;
         }
       }
-      return GetAlives;
+      return alives;
 
     }
 
@@ -459,11 +459,11 @@ namespace WelvaLio {
         System.IO.FileInfo fi = new System.IO.FileInfo(UserPath + "\\WelvaLio.state");
         if (fi.Exists) {
           fs = fi.OpenRead();
-          System.Xml.XmlTextReader stw = new System.Xml.XmlTextReader(fs);
-          stw.XmlResolver = null;
+          System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(fs);
+          reader.XmlResolver = null;
 
-          JCHelpers.DeSerialize(stw, this);
-          stw.Close();
+          JCHelpers.DeSerialize(reader, this);
+          reader.Close();
           Player = new PJPlayer[mPlayers];
           for (int ii = 0; ii < mPlayers; ii++) {
             Player[ii] = new PJPlayer();
@@ -567,10 +567,10 @@ namespace WelvaLio {
         System.IO.FileInfo fi = new System.IO.FileInfo(UserPath + "\\WelvaLio.config");
         if (fi.Exists) {
           fs = fi.OpenRead();
-          System.Xml.XmlTextReader stw = new System.Xml.XmlTextReader(fs);
-          stw.XmlResolver = null;
-          JCHelpers.DeSerialize(stw, this);
-          stw.Close();
+          System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(fs);
+          reader.XmlResolver = null;
+          JCHelpers.DeSerialize(reader, this);
+          reader.Close();
         } else {
           rVal = false;
         }
@@ -655,13 +655,13 @@ namespace WelvaLio {
             System.IO.FileStream sta = null;
             try {
               sta = new System.IO.FileStream(fi.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-              System.Xml.XmlTextReader stw = new System.Xml.XmlTextReader(sta);
-              stw.XmlResolver = null;
-              DEFLevelFile.TileSetName = IxroRia.JCh.XMLGetTagValueByName(stw, "Name");
+              System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(sta);
+              reader.XmlResolver = null;
+              DEFLevelFile.TileSetName = IxroRia.JCh.XMLGetTagValueByName(reader, "Name");
               if (DEFLevelFile.TileSetName.Length == 0) {
                 DEFLevelFile.TileSetName = "No Name";
               }
-              stw.Close();
+              reader.Close();
               String FilePathBaseName = "WelvaLio_";
               if (fi.Name.StartsWith(FilePathBaseName)) {
                 DEFLevelFile.ID = IxroRia.JCh.CLng(fi.Name.Substring(FilePathBaseName.Length, fi.Name.Length - (FilePathBaseName.Length + (".Tileset".Length))));
