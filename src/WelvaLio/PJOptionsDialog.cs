@@ -57,8 +57,8 @@ namespace WelvaLio
         {
             if (this.RenderEngine.HasOptions)
             {
-                this.SetGraphics.Location = new Point(8, 0x10c);
-                this.SetGraphics.Size = new Size(130, 0x18);
+                this.SetGraphics.Location = new Point(8, 268);
+                this.SetGraphics.Size = new Size(130, 24);
                 this.SetGraphics.Text = "Graphic Options...";
                 this.SetGraphics.Click += new EventHandler(this.SetGraphics_Click);
                 this.SetGraphics.Visible = true;
@@ -69,15 +69,15 @@ namespace WelvaLio
         {
             if (base.Width > base.Height)
             {
-                this.setDefaults.Location = new Point(0xf2 * base.DPIFactor, 40 * base.DPIFactor);
-                this.checkHelp.Location = new Point(0xd1 * base.DPIFactor, 3 * base.DPIFactor);
-                this.checkSound.Location = new Point(0xd1 * base.DPIFactor, 0x1d * base.DPIFactor);
+                this.setDefaults.Location = new Point(242 * base.DPIFactor, 40 * base.DPIFactor);
+                this.checkHelp.Location = new Point(209 * base.DPIFactor, 3 * base.DPIFactor);
+                this.checkSound.Location = new Point(209 * base.DPIFactor, 29 * base.DPIFactor);
             }
             else
             {
-                this.setDefaults.Location = new Point(0x24 * base.DPIFactor, 0xfc * base.DPIFactor);
-                this.checkHelp.Location = new Point(8 * base.DPIFactor, 0x84 * base.DPIFactor);
-                this.checkSound.Location = new Point(0x86 * base.DPIFactor, 0x84 * base.DPIFactor);
+                this.setDefaults.Location = new Point(36 * base.DPIFactor, 252 * base.DPIFactor);
+                this.checkHelp.Location = new Point(8 * base.DPIFactor, 132 * base.DPIFactor);
+                this.checkSound.Location = new Point(134 * base.DPIFactor, 132 * base.DPIFactor);
             }
         }
 
@@ -340,43 +340,43 @@ namespace WelvaLio
             this.groupBox1.Controls.Add(this.checkHelp);
             this.groupBox1.Location = new Point(0, 90);
             this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new Size(240, 0x9c);
-            this.checkMyPicTiles.Location = new Point(8, 0x1d);
+            this.groupBox1.Size = new Size(240, 156);
+            this.checkMyPicTiles.Location = new Point(8, 29);
             this.checkMyPicTiles.Name = "checkMyPicTiles";
-            this.checkMyPicTiles.Size = new Size(0xc7, 20);
+            this.checkMyPicTiles.Size = new Size(199, 20);
             this.checkMyPicTiles.TabIndex = 2;
             this.checkMyPicTiles.Text = "My Pictures Tiles";
             this.checkMyPicBack.Location = new Point(8, 3);
             this.checkMyPicBack.Name = "checkMyPicBack";
-            this.checkMyPicBack.Size = new Size(0xc7, 20);
+            this.checkMyPicBack.Size = new Size(199, 20);
             this.checkMyPicBack.TabIndex = 3;
             this.checkMyPicBack.Text = "My Pictures Backgrounds";
-            this.checkScore.Location = new Point(8, 0x37);
+            this.checkScore.Location = new Point(8, 55);
             this.checkScore.Name = "checkScore";
             this.checkScore.Size = new Size(100, 20);
             this.checkScore.TabIndex = 4;
             this.checkScore.Text = "Show Score";
-            this.checkHisc.Location = new Point(8, 0x51);
+            this.checkHisc.Location = new Point(8, 81);
             this.checkHisc.Name = "checkHisc";
-            this.checkHisc.Size = new Size(0xce, 20);
+            this.checkHisc.Size = new Size(206, 20);
             this.checkHisc.TabIndex = 5;
             this.checkHisc.Text = "Hiscore Between rounds";
-            this.checkSound.Location = new Point(0x86, 0x84);
+            this.checkSound.Location = new Point(134, 132);
             this.checkSound.Name = "checkSound";
             this.checkSound.Size = new Size(100, 20);
             this.checkSound.TabIndex = 6;
             this.checkSound.Text = "Sound On";
-            this.checkAutoscale.Location = new Point(0x86, 0x37);
+            this.checkAutoscale.Location = new Point(134, 55);
             this.checkAutoscale.Name = "checkAutoscale";
             this.checkAutoscale.Size = new Size(100, 20);
             this.checkAutoscale.TabIndex = 7;
             this.checkAutoscale.Text = "Autoscale On";
-            this.checkLevelJump.Location = new Point(8, 0x6b);
+            this.checkLevelJump.Location = new Point(8, 107);
             this.checkLevelJump.Name = "checkLevelJump";
             this.checkLevelJump.Size = new Size(220, 20);
             this.checkLevelJump.TabIndex = 8;
             this.checkLevelJump.Text = "Allow jump to next round";
-            this.checkHelp.Location = new Point(8, 0x84);
+            this.checkHelp.Location = new Point(8, 132);
             this.checkHelp.Name = "checkHelp";
             this.checkHelp.Size = new Size(100, 20);
             this.checkHelp.TabIndex = 9;
@@ -385,20 +385,20 @@ namespace WelvaLio
             this.groupBox2.Controls.Add(this.comboTileSet);
             this.groupBox2.Controls.Add(this.startat);
             this.groupBox2.Controls.Add(this.comboSkill);
-            this.groupBox2.Location = new Point(0, 0x1f);
+            this.groupBox2.Location = new Point(0, 31);
             this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Size = new Size(240, 0x39);
-            this.label1.Location = new Point(0xa2, 3);
+            this.groupBox2.Size = new Size(240, 57);
+            this.label1.Location = new Point(162, 3);
             this.label1.Name = "label1";
-            this.label1.Size = new Size(0x2d, 15);
+            this.label1.Size = new Size(45, 15);
             this.label1.Text = "Start at";
             this.comboTileSet.Location = new Point(8, 30);
             this.comboTileSet.Name = "comboTileSet";
-            this.comboTileSet.Size = new Size(0xe2, 0x16);
+            this.comboTileSet.Size = new Size(226, 22);
             this.comboTileSet.TabIndex = 12;
-            this.startat.Location = new Point(0xd1, 3);
+            this.startat.Location = new Point(209, 3);
             this.startat.Name = "startat";
-            this.startat.Size = new Size(0x19, 0x15);
+            this.startat.Size = new Size(25, 21);
             this.startat.TabIndex = 14;
             this.startat.Text = "1";
             this.comboSkill.Items.Add("Novice");
@@ -406,17 +406,17 @@ namespace WelvaLio
             this.comboSkill.Items.Add("Expert");
             this.comboSkill.Location = new Point(8, 3);
             this.comboSkill.Name = "comboSkill";
-            this.comboSkill.Size = new Size(0x94, 0x16);
+            this.comboSkill.Size = new Size(148, 22);
             this.comboSkill.TabIndex = 0;
-            this.setDefaults.Location = new Point(0x24, 0xfc);
+            this.setDefaults.Location = new Point(36, 252);
             this.setDefaults.Name = "setDefaults";
-            this.setDefaults.Size = new Size(0x48, 0x16);
+            this.setDefaults.Size = new Size(72, 22);
             this.setDefaults.TabIndex = 2;
             this.setDefaults.Text = "Defaults";
             this.setDefaults.Click += new EventHandler(this.setDefaults_Click);
-            this.SetGraphics.Location = new Point(0x72, 0xfc);
+            this.SetGraphics.Location = new Point(114, 252);
             this.SetGraphics.Name = "SetGraphics";
-            this.SetGraphics.Size = new Size(0x5d, 0x16);
+            this.SetGraphics.Size = new Size(93, 22);
             this.SetGraphics.TabIndex = 3;
             this.SetGraphics.Text = "Graphics";
             this.SetGraphics.Visible = false;
