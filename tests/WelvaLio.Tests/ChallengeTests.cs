@@ -138,7 +138,7 @@ namespace WelvaLio.Tests
 			using (Socket taken = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
 			{
 				taken.ExclusiveAddressUse = true; // the broadcast port is in use by another program
-				taken.Bind(new IPEndPoint(IPAddress.Any, 12977));
+				taken.Bind(new IPEndPoint(IPAddress.Any, GFConsts.BroadCastPort));
 				Assert.Throws<SocketException>(() => visitor.Lobby.ScanForBroadcast(delegate { }, false));
 			}
 			try
@@ -147,7 +147,7 @@ namespace WelvaLio.Tests
 				using (Socket other = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
 				{
 					other.ExclusiveAddressUse = true;
-					Assert.Throws<SocketException>(() => other.Bind(new IPEndPoint(IPAddress.Any, 12977)));
+					Assert.Throws<SocketException>(() => other.Bind(new IPEndPoint(IPAddress.Any, GFConsts.BroadCastPort)));
 				}
 			}
 			finally
